@@ -1,5 +1,13 @@
 using System.Collections.Generic;
 
+/// <summary>The dialog numbers the metrics 1 Gold, 2 Experience, 3 Boss Kills.</summary>
+public enum WeeklyLeaderboardMetric : byte
+{
+    GoldEarned = 1,
+    ExpEarned = 2,
+    BossKills = 3,
+}
+
 public sealed class WeeklyLeaderboardDefinition
 {
     public WeeklyLeaderboardMetric Id;

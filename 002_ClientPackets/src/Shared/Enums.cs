@@ -1052,3 +1052,36 @@ public enum ClientPacketIds : short
     RequestMapInfo = 197,
     MapClickTeleport = 198,
 }
+
+/// <summary>
+/// Packet IDs for sending from server to client (inbound). Each value is written out, so the
+/// client and the server stand-in agree on them.
+/// </summary>
+public enum ServerPacketIds : short
+{
+    Connected = 0,
+    ClientVersion = 1,
+    Disconnect = 2,
+    KeepAlive = 3,
+    NewAccount = 4,
+    ChangePassword = 5,
+    ChangePasswordBanned = 6,
+    Login = 7,
+    LoginBanned = 8,
+    LoginSuccess = 9,
+    NewCharacter = 10,
+    NewCharacterSuccess = 11,
+    DeleteCharacter = 12,
+    DeleteCharacterSuccess = 13,
+    StartGame = 14,
+    StartGameBanned = 15,
+    StartGameDelay = 16,
+    MobileDeviceRegistered = 17,
+    CraftQueueStatus = 18,
+    FarmStatus = 19,
+    IdleTaskStatus = 20,
+    IdleSyncResult = 21,
+    CompanionAttached = 22,
+    MobileActionResult = 23,
+    IdleCombatUpdate = 24,
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Client
+{
+    internal static class Program
+    {
+        [STAThread]
+        private static void Main()
+        {
+        }
+    }
+}
