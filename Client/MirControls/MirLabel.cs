@@ -1,0 +1,62 @@
+using System.Drawing;
+using System.Windows.Forms;
+using Client.MirGraphics;
+
+namespace Client.MirControls
+{
+    /// <summary>Text in a rectangle, with an optional fill and a one-pixel outline round the letters.</summary>
+    public class MirLabel : MirControl
+    {
+        private string _text = string.Empty;
+        private Font _font = new Font(Settings.FontName, 8F);
+        private bool _autoSize;
+
+        public TextFormatFlags DrawFormat = TextFormatFlags.WordBreak;
+        public bool OutLine = true;
+        public Color OutLineColour = Color.Black;
+
+        public string Text
+        {
+            get { return _text; }
+            set { _text = value ?? string.Empty; FitSize(); }
+        }
+
+        public Font Font
+        {
+            get { return _font; }
+            set { _font = value; FitSize(); }
+        }
+
+        /// <summary>Sizes the label to its text whenever the text or the font changes.</summary>
+        public bool AutoSize
+        {
+            get { return _autoSize; }
+            set { _autoSize = value; FitSize(); }
+        }
+
+        private void FitSize()
+        {
+            if (!_autoSize) return;
+            Size measured = TextRenderer.MeasureText(_text, _font, Size.Empty, TextFormatFlags.NoPadding);
+            Size = new Size(measured.Width + 2, measured.Height + 2);
+        }
+
+        protected override void DrawControl()
+        {
+            Graphics g = DXManager.Graphics;
+            Rectangle r = DisplayRectangle;
+            if (BackColour.A > 0)
+                using (SolidBrush brush = new SolidBrush(Faded(BackColour)))
+                    g.FillRectangle(brush, r);
+            if (_text.Length > 0)
+            {
+                TextFormatFlags format = DrawFormat | TextFormatFlags.NoPadding;
+                if (OutLine)
+                    foreach (Point offset in new[] { new Point(-1, 0), new Point(1, 0), new Point(0, -1), new Point(0, 1) })
+                        TextRenderer.DrawText(g, _text, _font, new Rectangle(r.X + 1 + offset.X, r.Y + 1 + offset.Y, r.Width - 2, r.Height - 2), Faded(OutLineColour), format);
+                TextRenderer.DrawText(g, _text, _font, new Rectangle(r.X + 1, r.Y + 1, r.Width - 2, r.Height - 2), Faded(ForeColour), format);
+            }
+            DrawBorder();
+        }
+    }
+}

@@ -1,0 +1,236 @@
+// Stand-in for the game server: a console program that speaks the client's wire format
+// (the packet files of 002_ClientPackets/src) on 127.0.0.1. It has no game world; accounts and
+// characters live in memory only and are made the first time a name logs in.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+
+namespace Server
+{
+    public sealed class Account
+    {
+        public string Name = string.Empty;
+        public string Password = string.Empty;
+        public List<SelectInfo> Characters = new();
+    }
+
+    public sealed class Connection
+    {
+        public int Id;
+        public TcpClient Client;
+        public NetworkStream Stream;
+        public readonly object SendLock = new();
+        public Account Account;
+        public bool InGame;
+    }
+
+    public static class Program
+    {
+        static readonly object Lock = new();
+        static readonly Dictionary<string, Account> Accounts = new();
+        static readonly List<Connection> Connections = new();
+        static int nextConnectionId = 1;
+        static int nextCharacterIndex = 1;
+        static TcpListener listener;
+
+        static readonly Dictionary<string, Action<string[]>> Commands = new()
+        {
+            ["help"] = args => Log("Commands: " + string.Join(", ", Commands.Keys.OrderBy(k => k))),
+            ["quit"] = args => Environment.Exit(0),
+        };
+
+        public static void Main(string[] args)
+        {
+            int port = ReadPort();
+            if (args.Length > 0 && int.TryParse(args[0], out int argPort)) port = argPort;
+
+            listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            Log("Listening on 127.0.0.1:" + port);
+            new Thread(AcceptLoop) { IsBackground = true }.Start();
+
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0) continue;
+                if (Commands.TryGetValue(words[0].ToLowerInvariant(), out Action<string[]> command))
+                    command(words.Skip(1).ToArray());
+                else
+                    Log("Unknown command: " + words[0]);
+            }
+            // Standard input is closed: keep serving.
+            Thread.Sleep(Timeout.Infinite);
+        }
+
+        static int ReadPort()
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server.ini");
+            string line = File.Exists(path) ? File.ReadAllLines(path).Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith("Port=", StringComparison.OrdinalIgnoreCase)) : null;
+            return line != null && int.TryParse(line.Substring(5).Trim(), out int port) ? port : 7000;
+        }
+
+        public static void Log(string text)
+        {
+            lock (Console.Out)
+            {
+                Console.Out.WriteLine(text);
+                Console.Out.Flush();
+            }
+        }
+
+        static void AcceptLoop()
+        {
+            while (true)
+            {
+                TcpClient client = listener.AcceptTcpClient();
+                Connection c = new() { Client = client, Stream = client.GetStream() };
+                lock (Lock)
+                {
+                    c.Id = nextConnectionId++;
+                    Connections.Add(c);
+                }
+                Log("[" + c.Id + "] Connected");
+                new Thread(() => ReadLoop(c)) { IsBackground = true }.Start();
+            }
+        }
+
+        static void ReadLoop(Connection c)
+        {
+            byte[] buffer = new byte[8192];
+            int count = 0;
+            try
+            {
+                while (true)
+                {
+                    if (count == buffer.Length) Array.Resize(ref buffer, buffer.Length * 2);
+                    int read = c.Stream.Read(buffer, count, buffer.Length - count);
+                    if (read <= 0) break;
+                    count += read;
+
+                    Packet p;
+                    while ((p = Packet.ReceivePacket(buffer, count, out int used, false)) != null)
+                    {
+                        Buffer.BlockCopy(buffer, used, buffer, 0, count - used);
+                        count -= used;
+                        Log("[" + c.Id + "] " + Describe(p));
+                        Process(c, p);
+                    }
+                }
+            }
+            catch (InvalidDataException e)
+            {
+                Log("[" + c.Id + "] Bad packet: " + e.Message);
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+            {
+            }
+            catch (Exception e)
+            {
+                // A fault in a handler drops this connection only, not the whole server.
+                Log("[" + c.Id + "] Error: " + e);
+            }
+            lock (Lock) Connections.Remove(c);
+            c.Client.Close();
+            Log("[" + c.Id + "] Disconnected");
+        }
+
+        static string Describe(Packet p)
+        {
+            string text = p.GetType().Name;
+            foreach (FieldInfo field in p.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                object value = field.GetValue(p);
+                string shown = value switch
+                {
+                    null => "null",
+                    byte[] bytes => "[" + bytes.Length + " bytes]",
+                    string s => s,
+                    ICollection list => "[" + list.Count + "]",
+                    _ => value.ToString(),
+                };
+                text += " " + field.Name + "=" + shown;
+            }
+            return text;
+        }
+
+        static void Process(Connection c, Packet p)
+        {
+            switch (p)
+            {
+                case ClientPackets.Login login:
+                    Login(c, login);
+                    break;
+                case ClientPackets.StartGame start:
+                    StartGame(c, start);
+                    break;
+            }
+        }
+
+        static void Login(Connection c, ClientPackets.Login p)
+        {
+            List<SelectInfo> characters = null;
+            if (!string.IsNullOrEmpty(p.AccountID))
+            {
+                lock (Lock)
+                {
+                    if (!Accounts.TryGetValue(p.AccountID, out Account account))
+                    {
+                        account = new Account { Name = p.AccountID, Password = p.Password };
+                        account.Characters.Add(new SelectInfo { Index = nextCharacterIndex++, Name = p.AccountID });
+                        Accounts[p.AccountID] = account;
+                        Log("Created account " + p.AccountID);
+                    }
+                    if (account.Password == p.Password)
+                    {
+                        c.Account = account;
+                        c.InGame = false;
+                        characters = new List<SelectInfo>(account.Characters);
+                    }
+                }
+            }
+            if (characters != null)
+                Send(c, new ServerPackets.LoginSuccess { Characters = characters });
+            else
+                Send(c, new ServerPackets.Login { Result = (byte)(string.IsNullOrEmpty(p.AccountID) ? 0 : 1) });
+        }
+
+        static void StartGame(Connection c, ClientPackets.StartGame p)
+        {
+            SelectInfo character;
+            lock (Lock)
+            {
+                character = c.Account?.Characters.FirstOrDefault(x => x.Index == p.CharacterIndex);
+                if (character != null) c.InGame = true;
+            }
+            Send(c, new ServerPackets.StartGame { Result = (byte)(character != null ? 1 : 0), Resolution = 0 });
+            if (character != null) Log("[" + c.Id + "] " + character.Name + " entered the game");
+        }
+
+        public static void Send(Connection c, Packet p)
+        {
+            byte[] data = p.GetPacketBytes();
+            try
+            {
+                lock (c.SendLock) c.Stream.Write(data, 0, data.Length);
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+            {
+                // The reading thread notices the closed socket and drops the connection.
+            }
+        }
+
+        public static void Broadcast(Packet p)
+        {
+            List<Connection> targets;
+            lock (Lock) targets = Connections.Where(x => x.InGame).ToList();
+            foreach (Connection c in targets) Send(c, p);
+        }
+    }
+}
