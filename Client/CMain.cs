@@ -21,6 +21,9 @@ namespace Client
         public static long Time;
         /// <summary>The mouse in the window's client coordinates.</summary>
         public static Point MPoint;
+        public static KeyBindSettings InputKeys = new KeyBindSettings();
+        /// <summary>Whether the "~" key is held.</summary>
+        public static bool Tilde;
 
         private readonly Bitmap _buffer;
         private readonly System.Windows.Forms.Timer _loop = new System.Windows.Forms.Timer { Interval = 16 };
@@ -87,9 +90,15 @@ namespace Client
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
+            if (e.KeyCode == Keys.Oemtilde) Tilde = true;
             // Keys typed into a text box stay there.
             if (ActiveControl is TextBox) return;
             MirScene.ActiveScene?.OnKeyDown(e);
+        }
+
+        protected override void OnKeyUp(KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Oemtilde) Tilde = false;
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)

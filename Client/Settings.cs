@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 
@@ -18,6 +19,16 @@ namespace Client
         public static string IPAddress = "127.0.0.1";
         public static int Port = 7000;
         public static string AccountID = "Player", Password = "password";
+
+        public static bool SkillBar = true, Effect = true, DropView = true, NameView = true, HPView = true;
+        /// <summary>True for the "~" skill mode, false for "Ctrl".</summary>
+        public static bool SkillMode;
+        public static byte Volume = 100, MusicVolume = 100;
+        public static bool HideProfessionBuffs, GroupPanel = true;
+        public static ClientLanguage Language = ClientLanguage.English;
+
+        /// <summary>Text of the language file loaded last, by key.</summary>
+        public static readonly Dictionary<string, string> LanguageText = new Dictionary<string, string>();
 
         /// <summary>
         /// Loads the settings file. An argument ending in ".ini" names another settings file (so a
@@ -41,7 +52,7 @@ namespace Client
             int split = line.IndexOf('=');
             if (split <= 0) return;
             FieldInfo field = typeof(Settings).GetField(line.Substring(0, split).Trim(), BindingFlags.Public | BindingFlags.Static);
-            if (field == null || field.Name == nameof(FileName)) return;
+            if (field == null || field.IsInitOnly || field.Name == nameof(FileName)) return;
             string text = line.Substring(split + 1).Trim();
             try
             {
@@ -53,11 +64,24 @@ namespace Client
             }
         }
 
+        /// <summary>Loads "Language/NAME.ini" beside the executable (Key=Text lines), when there is one.</summary>
+        public static void LoadLanguageFile(ClientLanguage language)
+        {
+            LanguageText.Clear();
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Language", language + ".ini");
+            if (!File.Exists(path)) return;
+            foreach (string line in File.ReadAllLines(path))
+            {
+                int split = line.IndexOf('=');
+                if (split > 0) LanguageText[line.Substring(0, split).Trim()] = line.Substring(split + 1);
+            }
+        }
+
         public static void Save()
         {
             using StreamWriter writer = new StreamWriter(FileName);
             foreach (FieldInfo field in typeof(Settings).GetFields(BindingFlags.Public | BindingFlags.Static))
-                if (field.Name != nameof(FileName) && !field.IsLiteral)
+                if (field.Name != nameof(FileName) && !field.IsInitOnly)
                     writer.WriteLine(field.Name + "=" + field.GetValue(null));
         }
     }

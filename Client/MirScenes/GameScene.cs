@@ -1,6 +1,9 @@
+using System.Windows.Forms;
 using Client.MirNetwork;
 using Client.MirObjects;
 using Client.MirScenes.Dialogs;
+using Client.MirSounds;
+using S = ServerPackets;
 
 namespace Client.MirScenes
 {
@@ -14,11 +17,16 @@ namespace Client.MirScenes
         public static UserObject User => MapObject.User;
 
         public readonly ChatDialog ChatDialog;
+        public readonly GroupStatusPanel GroupStatusPanel;
+        public readonly OptionDialog OptionDialog;
 
         public GameScene()
         {
             ChatDialog = new ChatDialog { Parent = this };
+            GroupStatusPanel = new GroupStatusPanel { Parent = this };
+            OptionDialog = new OptionDialog { Parent = this, Visible = false };
             ChatDialog.ReceiveChat("Welcome, " + User?.Name + ".", ChatType.System);
+            SoundManager.PlayMusic();
         }
 
         public override void Process()
@@ -30,6 +38,39 @@ namespace Client.MirScenes
                 Scene = null;
                 Dispose();
             }
+        }
+
+        public override void ProcessPacket(Packet p)
+        {
+            switch (p)
+            {
+                case S.GroupStatus group when group.Members.Count == 0:
+                    GroupStatusPanel.Clear();
+                    break;
+                case S.GroupStatus group:
+                    GroupStatusPanel.SetMembers(group.Members);
+                    break;
+            }
+        }
+
+        public override void OnKeyDown(KeyEventArgs e)
+        {
+            foreach (KeyBind bind in CMain.InputKeys.Keylist)
+            {
+                if (!bind.Matches(e.KeyCode, e.Control, CMain.Tilde)) continue;
+                if (bind.function == KeybindOptions.Options)
+                {
+                    if (OptionDialog.Visible) OptionDialog.Hide();
+                    else OptionDialog.Show();
+                }
+            }
+        }
+
+        /// <summary>Sets the skill mode, true for Ctrl and false for "~", and switches the skill binds to it.</summary>
+        public void ChangeSkillMode(bool ctrl)
+        {
+            Settings.SkillMode = !ctrl;
+            OptionDialog.ToggleSkillButtons(ctrl);
         }
     }
 }

@@ -43,7 +43,22 @@ namespace Server
         {
             ["help"] = args => Log("Commands: " + string.Join(", ", Commands.Keys.OrderBy(k => k))),
             ["quit"] = args => Environment.Exit(0),
+            // group NAME:MAP:HP:MP ... pushes a group to the players in game; endgroup ends it.
+            ["group"] = args => Broadcast(new ServerPackets.GroupStatus { Members = args.Select(ParseMember).ToList() }),
+            ["endgroup"] = args => Broadcast(new ServerPackets.GroupStatus()),
         };
+
+        static ServerPackets.GroupStatus.Member ParseMember(string text)
+        {
+            string[] parts = text.Split(':');
+            return new ServerPackets.GroupStatus.Member
+            {
+                Name = parts[0],
+                MapTitle = parts.Length > 1 ? parts[1] : string.Empty,
+                HpPercent = parts.Length > 2 && byte.TryParse(parts[2], out byte hp) ? hp : (byte)100,
+                MpPercent = parts.Length > 3 && byte.TryParse(parts[3], out byte mp) ? mp : (byte)100,
+            };
+        }
 
         public static void Main(string[] args)
         {

@@ -613,6 +613,8 @@ public enum ClientLanguage : byte
     ChineseSimplified,
     Korean,
     Arabic,
+    Chinese,
+    Italian,
 }
 
 public enum ConnectionClientKind : byte
@@ -1084,4 +1086,5 @@ public enum ServerPacketIds : short
     CompanionAttached = 22,
     MobileActionResult = 23,
     IdleCombatUpdate = 24,
+    GroupStatus = 25,
 }
