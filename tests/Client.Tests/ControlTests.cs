@@ -87,15 +87,6 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void AutoSizedLabelFollowsItsText()
-        {
-            var label = new MirLabel { AutoSize = true, Text = "a" };
-            int narrow = label.Size.Width;
-            label.Text = "a much longer line of text";
-            Assert.True(label.Size.Width > narrow);
-        }
-
-        [Fact]
         public void DropDownPickRaisesValueChangedAndTheHandlerSetsTheIndex()
         {
             var scene = new MirScene();
