@@ -52,7 +52,7 @@ namespace Client
             int split = line.IndexOf('=');
             if (split <= 0) return;
             FieldInfo field = typeof(Settings).GetField(line.Substring(0, split).Trim(), BindingFlags.Public | BindingFlags.Static);
-            if (field == null || field.IsInitOnly || field.Name == nameof(FileName)) return;
+            if (!Stored(field)) return;
             string text = line.Substring(split + 1).Trim();
             try
             {
@@ -77,11 +77,17 @@ namespace Client
             }
         }
 
+        /// <summary>Every public static field is a setting, but the file's own name and the fixed ones.</summary>
+        private static bool Stored(FieldInfo field)
+        {
+            return field != null && !field.IsInitOnly && field.Name != nameof(FileName);
+        }
+
         public static void Save()
         {
             using StreamWriter writer = new StreamWriter(FileName);
             foreach (FieldInfo field in typeof(Settings).GetFields(BindingFlags.Public | BindingFlags.Static))
-                if (field.Name != nameof(FileName) && !field.IsInitOnly)
+                if (Stored(field))
                     writer.WriteLine(field.Name + "=" + field.GetValue(null));
         }
     }

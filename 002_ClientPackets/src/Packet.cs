@@ -11,7 +11,7 @@ public abstract class Packet
 {
     /// <summary>Largest body a frame may carry; admin payloads run far above 64 KB.</summary>
     public const int MaxPacketLength = 16 * 1024 * 1024;
-    public const int HeaderLength = 6;
+    private const int HeaderLength = 6;
 
     private static readonly Dictionary<short, Func<Packet>> ClientTypes = Factory("ClientPackets");
     private static readonly Dictionary<short, Func<Packet>> ServerTypes = Factory("ServerPackets");
@@ -68,6 +68,31 @@ public abstract class Packet
             packet.ReadPacket(reader);
         used = length;
         return packet;
+    }
+
+    /// <summary>
+    /// Reads frames from the stream until it ends, handing on each packet as its frame completes.
+    /// A bad frame throws InvalidDataException.
+    /// </summary>
+    public static void ReadStream(Stream stream, bool fromServer, Action<Packet> received)
+    {
+        byte[] buffer = new byte[8192];
+        int count = 0;
+        while (true)
+        {
+            if (count == buffer.Length) Array.Resize(ref buffer, buffer.Length * 2);
+            int read = stream.Read(buffer, count, buffer.Length - count);
+            if (read <= 0) return;
+            count += read;
+
+            Packet packet;
+            while ((packet = ReceivePacket(buffer, count, out int used, fromServer)) != null)
+            {
+                count -= used;
+                Buffer.BlockCopy(buffer, used, buffer, 0, count);
+                received(packet);
+            }
+        }
     }
 
     /// <summary>Reads an Int32 count, refusing one that is negative or needs more bytes than remain.</summary>

@@ -12,11 +12,10 @@ namespace Client.MirControls
 
         public MirButton()
         {
-            _label = new MirLabel { Parent = this, NotControl = true, DrawFormat = TextFormatFlags.VerticalCenter };
-            SizeChanged += (o, e) => _label.Size = Size;
+            _label = new MirLabel { Parent = this, NotControl = true };
         }
 
-        public string Text { get { return _label.Text; } set { _label.Text = value; _label.Size = Size; } }
+        public string Text { get { return _label.Text; } set { _label.Text = value; } }
         public Font Font { get { return _label.Font; } set { _label.Font = value; } }
         public new Color ForeColour { get { return _label.ForeColour; } set { _label.ForeColour = value; } }
 

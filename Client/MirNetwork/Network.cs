@@ -35,24 +35,8 @@ namespace Client.MirNetwork
             {
                 client.Connect(Settings.IPAddress, Settings.Port);
                 Connected = true;
-                NetworkStream stream = client.GetStream();
-                byte[] buffer = new byte[8192];
-                int count = 0;
-                while (true)
-                {
-                    if (count == buffer.Length) Array.Resize(ref buffer, buffer.Length * 2);
-                    int read = stream.Read(buffer, count, buffer.Length - count);
-                    if (read == 0) throw new IOException("The server closed the connection.");
-                    count += read;
-
-                    Packet packet;
-                    while ((packet = Packet.ReceivePacket(buffer, count, out int used, true)) != null)
-                    {
-                        ReceiveList.Enqueue(packet);
-                        count -= used;
-                        Buffer.BlockCopy(buffer, used, buffer, 0, count);
-                    }
-                }
+                Packet.ReadStream(client.GetStream(), true, ReceiveList.Enqueue);
+                throw new IOException("The server closed the connection.");
             }
             catch (Exception ex) when (ex is IOException || ex is SocketException || ex is ObjectDisposedException || ex is InvalidDataException)
             {

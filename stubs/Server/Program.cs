@@ -118,26 +118,13 @@ namespace Server
 
         static void ReadLoop(Connection c)
         {
-            byte[] buffer = new byte[8192];
-            int count = 0;
             try
             {
-                while (true)
+                Packet.ReadStream(c.Stream, false, p =>
                 {
-                    if (count == buffer.Length) Array.Resize(ref buffer, buffer.Length * 2);
-                    int read = c.Stream.Read(buffer, count, buffer.Length - count);
-                    if (read <= 0) break;
-                    count += read;
-
-                    Packet p;
-                    while ((p = Packet.ReceivePacket(buffer, count, out int used, false)) != null)
-                    {
-                        Buffer.BlockCopy(buffer, used, buffer, 0, count - used);
-                        count -= used;
-                        Log("[" + c.Id + "] " + Describe(p));
-                        Process(c, p);
-                    }
-                }
+                    Log("[" + c.Id + "] " + Describe(p));
+                    Process(c, p);
+                });
             }
             catch (InvalidDataException e)
             {
