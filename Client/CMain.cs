@@ -83,6 +83,11 @@ namespace Client
             MirScene.ActiveScene?.HandleMouseUp(e);
         }
 
+        protected override void OnMouseDoubleClick(MouseEventArgs e)
+        {
+            MirScene.ActiveScene?.HandleMouseDoubleClick(e);
+        }
+
         protected override void OnMouseWheel(MouseEventArgs e)
         {
             MirScene.ActiveScene?.HandleMouseWheel(e);

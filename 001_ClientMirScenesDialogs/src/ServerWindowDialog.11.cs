@@ -6,17 +6,9 @@ using System.IO;
 using System.Windows.Forms;
 using Client.Admin;
 using Client.MirControls;
-using Client.MirControls.VirtualControls;
-using Shared.Admin.Branding;
-using Shared.Admin.Content;
-using Shared.Admin.Game;
-using Shared.Admin.Store;
-using Shared.Admin.Store.DTO;
-using Shared.Admin.Unlocks;
 using Clipboard = System.Windows.Forms.Clipboard;
 
 
-using MouseEventArgs = Client.Admin.MouseEventArgs;
 
 namespace Client.MirScenes.Dialogs
 {
@@ -469,15 +461,6 @@ namespace Client.MirScenes.Dialogs
             private static readonly string[] TaskTitles = { "Kill", "Item", "Carry", "Flag" };
             private static readonly string[] RewardKeys = { "FixedRewards", "SelectRewards" };
             private static readonly string[] RewardTitles = { "Fixed", "Select" };
-
-            private sealed class Slot
-            {
-                public string Name;
-                public string Type;
-                public bool List;
-            }
-
-            private enum Page { Info, Description, Tasks, Rewards }
 
             private static List<string> SplitText(string value)
             {

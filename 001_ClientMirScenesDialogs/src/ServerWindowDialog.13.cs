@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
 using Client.Admin;
-using Client.Js;
 using Client.MirControls;
 
 namespace Client.MirScenes.Dialogs
@@ -698,9 +697,6 @@ namespace Client.MirScenes.Dialogs
                 return on ? "[x] " : "[ ] ";
             }
 
-            /// <summary>Everything a tab or section above placed, so the rest only sees what is left over.</summary>
-            private static readonly System.Collections.Generic.HashSet<string> PlacedKeys = BuildPlaced();
-
             private static System.Collections.Generic.HashSet<string> BuildPlaced()
             {
                 var set = new System.Collections.Generic.HashSet<string>(StringComparer.Ordinal);
@@ -823,6 +819,9 @@ namespace Client.MirScenes.Dialogs
                 "Paralysis ring", "Teleport ring", "Clear ring", "Protection ring", "Revival ring", "Muscle ring", "Flame ring",
                 "Healing ring", "Probe necklace", "Skill necklace", "No dura loss", "Blink", "Artifact"
             };
+
+            /// <summary>Built after the key arrays above. Everything a tab or section above placed, so the rest only sees what is left over.</summary>
+            private static readonly System.Collections.Generic.HashSet<string> PlacedKeys = BuildPlaced();
         }
 
         /// <summary>

@@ -2,18 +2,10 @@ using Client.MirGraphics;
 using Client.MirNetwork;
 using Client.MirObjects;
 using Client.MirControls;
-using Client.AI;
-using Client.AI.BL.Broker;
-using Archer = Client.AI.AC.Archer;
-using Client.Envir;
 using Client.MirSounds;
 using S = ServerPackets;
 using C = ClientPackets;
 using ClientPackets;
-using Client.Extentions;
-using Library;
-using Library.SystemModels;
-using SlimDX.Direct3D9;
 using System;
 using System.Collections;
 using System.Globalization;
@@ -23,6 +15,7 @@ using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Client.Admin;
 
 namespace Client.MirScenes.Dialogs
 {

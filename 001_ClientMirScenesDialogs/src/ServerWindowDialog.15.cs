@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using Client.Admin;
 using Client.MirControls;
 
 namespace Client.MirScenes.Dialogs

@@ -598,10 +598,17 @@ namespace Client.MirScenes.Dialogs
         private struct PlayerRow
         {
             public int Index;
-            public string Name;
-            public ushort Level;
-            public byte Class;
-            public byte Gender;
+            public string Name, Account, Ip, Map;
+            public int Level;
+            public bool Fly, Pk, Show, God;
+            public byte FriendFrom;
+
+            /// <summary>One text line, so that list line N+1 is row N.</summary>
+            public string Line()
+            {
+                return string.Format("{0} {1} Lv{2} {3} [{4} {5}]{6}{7}{8}{9}", Index, Name, Level, Map, Account, Ip,
+                    Fly ? " fly" : string.Empty, Pk ? " pk" : string.Empty, Show ? " show" : string.Empty, God ? " god" : string.Empty);
+            }
         }
     }
 }

@@ -109,11 +109,11 @@ namespace Client.MirScenes.Dialogs
                 _thumb.OnMoving += (o, e) => ThumbMoved();
             }
 
-            public void ShowText(string value, bool tail)
+            public void ShowText(string value, bool follow = false)
             {
-                FollowTail = tail;
+                FollowTail = follow;
                 Load(value);
-                _offset = tail ? MaxOffset : 0;
+                _offset = follow ? MaxOffset : 0;
                 RefreshView();
             }
 
@@ -538,18 +538,18 @@ namespace Client.MirScenes.Dialogs
                 return true;
             }
 
-            if (packet.Op != ServerAdminOp.GetConfig && packet.Op != ServerAdminOp.SetConfig)
+            if ((ServerAdminOp)packet.Op != ServerAdminOp.GetConfig && (ServerAdminOp)packet.Op != ServerAdminOp.SetConfig)
                 return false;
 
             //GetConfig has two uses here: finding out whether the server has agent
             //settings at all, and reading the login limits before a fleet start.
-            if (_agentConfigIntent == "limits" && packet.Op == ServerAdminOp.GetConfig)
+            if (_agentConfigIntent == "limits" && (ServerAdminOp)packet.Op == ServerAdminOp.GetConfig)
             {
                 ApplyLimitBump(packet.Payload);
                 return true;
             }
 
-            if (_agentConfigIntent == "limits-write" && packet.Op == ServerAdminOp.SetConfig)
+            if (_agentConfigIntent == "limits-write" && (ServerAdminOp)packet.Op == ServerAdminOp.SetConfig)
             {
                 _startAfterLimits = false;
                 _agentConfigIntent = string.Empty;
@@ -557,13 +557,13 @@ namespace Client.MirScenes.Dialogs
                 return true;
             }
 
-            if (_agentConfigIntent == "probe" && packet.Op == ServerAdminOp.GetConfig)
+            if (_agentConfigIntent == "probe" && (ServerAdminOp)packet.Op == ServerAdminOp.GetConfig)
             {
                 NoteAgentSettings(packet.Payload);
                 return true;
             }
 
-            if (_agentConfigIntent == "write-settings" && packet.Op == ServerAdminOp.SetConfig)
+            if (_agentConfigIntent == "write-settings" && (ServerAdminOp)packet.Op == ServerAdminOp.SetConfig)
             {
                 _agentConfigIntent = string.Empty;
                 _fleet.Append("Saved agent settings on this server.");

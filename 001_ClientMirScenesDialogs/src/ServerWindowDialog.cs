@@ -173,6 +173,7 @@ namespace Client.MirScenes.Dialogs
             x = PlaceBar("Config", x, () => _configPanel?.Show());
             x = PlaceBar("Bugs", x, () => _bugPanel?.Show());
             x = PlaceBar("Exp", x, () => _expPanel?.Show());
+            CreateMenuButton("X", Size.Width - 26, 8, Hide, 18);
 
             // Prev and Next share the broadcast box's row; SelectTab shows them only on Players
             // and the box only on Chat, so they never appear together.
@@ -317,7 +318,8 @@ namespace Client.MirScenes.Dialogs
                     });
                     break;
                 case ServerAdminOp.GetLogs:
-                    AppendLogLines(packet.Payload);
+                    if (_pending.TryGetValue(packet.RequestId, out Action<ServerAdmin> take) && _pending.Remove(packet.RequestId))
+                        take(packet);
                     break;
                 case ServerAdminOp.ListPlayers:
                     ParsePlayers(packet.Payload);
@@ -541,11 +543,14 @@ namespace Client.MirScenes.Dialogs
             if (_tab == Tab.Players || _tab == Tab.Analytics || _tab == Tab.Agents)
                 return;
             long since = _logSequence.TryGetValue(_tab, out long s) ? s : 0L;
-            ServerAdminClient.Send(ServerAdminOp.GetLogs, w =>
+            Tab tab = _tab;
+            uint request = ServerAdminClient.Send(ServerAdminOp.GetLogs, w =>
             {
                 w.Write((byte)channel);
                 w.Write(since);
             });
+            // A reply is taken only while its tab is still shown, so a late one never mixes channels.
+            _pending[request] = reply => { if (tab == _tab) AppendLogLines(reply.Payload); };
         }
 
         private void AppendLogLines(byte[] payload)
@@ -560,6 +565,9 @@ namespace Client.MirScenes.Dialogs
                 {
                     long seq = r.ReadInt64();
                     string text = ServerAdminBinary.ReadString(r);
+                    // Two polls sent before the first reply ask from the same point: a line already shown is skipped.
+                    if (_logSequence.TryGetValue(_tab, out long last) && seq <= last)
+                        continue;
                     // Lines are joined with no separator, so each text from the server must carry
                     // its own line break.
                     _logBuffer += text;

@@ -30,7 +30,7 @@ namespace Client.MirControls
         public SoundList Sound;
         public bool IsDisposed { get; private set; }
 
-        public event EventHandler Click, MouseEnter, MouseLeave, BeforeDraw, AfterDraw, SizeChanged;
+        public event EventHandler Click, DoubleClick, MouseEnter, MouseLeave, BeforeDraw, AfterDraw, SizeChanged;
         public event MouseEventHandler MouseDown, MouseUp, MouseMove, MouseWheel, OnMoving;
 
         public MirControl Parent
@@ -52,8 +52,13 @@ namespace Client.MirControls
             {
                 if (_size == value) return;
                 _size = value;
-                SizeChanged?.Invoke(this, EventArgs.Empty);
+                OnSizeChanged();
             }
+        }
+
+        protected virtual void OnSizeChanged()
+        {
+            SizeChanged?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>Shown only while every parent is shown too.</summary>
@@ -113,7 +118,7 @@ namespace Client.MirControls
             AfterDraw?.Invoke(this, EventArgs.Empty);
         }
 
-        protected virtual void DrawControl()
+        protected internal virtual void DrawControl()
         {
             Graphics g = DXManager.Graphics;
             if (DrawControlTexture && BackColour.A > 0)
@@ -157,6 +162,7 @@ namespace Client.MirControls
             Click?.Invoke(this, e);
         }
 
+        public void OnDoubleClick(MouseEventArgs e) { if (Enabled) DoubleClick?.Invoke(this, e); }
         public void OnMouseWheel(MouseEventArgs e) { if (Enabled) MouseWheel?.Invoke(this, e); }
         public void OnMouseEnter() { MouseEnter?.Invoke(this, EventArgs.Empty); }
         public void OnMouseLeave() { MouseLeave?.Invoke(this, EventArgs.Empty); }

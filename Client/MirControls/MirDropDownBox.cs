@@ -62,7 +62,7 @@ namespace Client.MirControls
             }
         }
 
-        protected override void DrawControl()
+        protected internal override void DrawControl()
         {
             base.DrawControl();
             _shown.Size = Size;

@@ -18,7 +18,7 @@ namespace Client.MirControls
 
         protected virtual int DrawIndex => Index;
 
-        protected override void DrawControl()
+        protected internal override void DrawControl()
         {
             base.DrawControl();
             Library?.Draw(DrawIndex, DisplayRectangle, Opacity);

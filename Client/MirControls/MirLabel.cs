@@ -41,7 +41,7 @@ namespace Client.MirControls
             Size = new Size(measured.Width + 2, measured.Height + 2);
         }
 
-        protected override void DrawControl()
+        protected internal override void DrawControl()
         {
             Graphics g = DXManager.Graphics;
             Rectangle r = DisplayRectangle;

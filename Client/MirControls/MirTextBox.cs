@@ -26,6 +26,12 @@ namespace Client.MirControls
         public string Text { get { return TextBox.Text; } set { TextBox.Text = value; } }
         public int MaxLength { get { return TextBox.MaxLength; } set { TextBox.MaxLength = value; } }
 
+        public void MultiLine()
+        {
+            TextBox.Multiline = true;
+            TextBox.AcceptsReturn = true;
+        }
+
         /// <summary>Follows the control's place, colours and visibility; called once a frame.</summary>
         public static void SyncAll()
         {

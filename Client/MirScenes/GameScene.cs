@@ -1,4 +1,6 @@
+using System.Drawing;
 using System.Windows.Forms;
+using Client.Admin;
 using Client.MirNetwork;
 using Client.MirObjects;
 using Client.MirScenes.Dialogs;
@@ -19,12 +21,16 @@ namespace Client.MirScenes
         public readonly ChatDialog ChatDialog;
         public readonly GroupStatusPanel GroupStatusPanel;
         public readonly OptionDialog OptionDialog;
+        public readonly ServerWindowDialog ServerWindow;
 
         public GameScene()
         {
             ChatDialog = new ChatDialog { Parent = this };
             GroupStatusPanel = new GroupStatusPanel { Parent = this };
             OptionDialog = new OptionDialog { Parent = this, Visible = false };
+            // Hidden until the server opens it; drawn as a child so that its polling runs.
+            ServerWindow = new ServerWindowDialog { Parent = this };
+            ServerWindow.Location = new Point(System.Math.Max(0, (Size.Width - ServerWindow.Size.Width) / 2), ServerWindow.Location.Y);
             ChatDialog.ReceiveChat("Welcome, " + User?.Name + ".", ChatType.System);
             SoundManager.PlayMusic();
         }
@@ -36,6 +42,7 @@ namespace Client.MirScenes
             {
                 ActiveScene = new LoginScene();
                 Scene = null;
+                ServerAdminClient.ResponseReceived -= ServerWindow.OnAdminResponse;
                 Dispose();
             }
         }
@@ -49,6 +56,12 @@ namespace Client.MirScenes
                     break;
                 case S.GroupStatus group:
                     GroupStatusPanel.SetMembers(group.Members);
+                    break;
+                case S.ServerAdmin admin:
+                    ServerAdminClient.Receive(admin);
+                    break;
+                case S.Chat chat:
+                    ChatDialog.ReceiveChat(chat.Message, ChatType.System);
                     break;
             }
         }

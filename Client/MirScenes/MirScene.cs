@@ -49,6 +49,11 @@ namespace Client.MirScenes
             pressed?.OnMouseUp(e, ControlAt(e.Location) == pressed);
         }
 
+        public void HandleMouseDoubleClick(MouseEventArgs e)
+        {
+            ControlAt(e.Location)?.OnDoubleClick(e);
+        }
+
         public void HandleMouseWheel(MouseEventArgs e)
         {
             ControlAt(e.Location)?.OnMouseWheel(e);

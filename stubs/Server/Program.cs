@@ -1,6 +1,7 @@
 // Stand-in for the game server: a console program that speaks the client's wire format
 // (the packet files of 002_ClientPackets/src) on 127.0.0.1. It has no game world; accounts and
-// characters live in memory only and are made the first time a name logs in.
+// characters live in memory only and are made the first time a name logs in. The server window's
+// admin ops are answered in Admin.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,14 +11,33 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using Client.Admin;
 
 namespace Server
 {
     public sealed class Account
     {
+        public int Index;
         public string Name = string.Empty;
         public string Password = string.Empty;
-        public List<SelectInfo> Characters = new();
+        public List<Character> Characters = new();
+        public bool Admin, Banned;
+        public string BanReason = string.Empty;
+        public DateTime BanUntil;
+        public uint Gold, Credits;
+        public string UserName = string.Empty, BirthDate = string.Empty, SecretQuestion = string.Empty, SecretAnswer = string.Empty, EMailAddress = string.Empty;
+        public DateTime CreationDate, LastDate;
+        public string CreationIP = string.Empty, LastIP = string.Empty;
+    }
+
+    public sealed class Character
+    {
+        public SelectInfo Info;
+        public int Level = 1;
+        public string Map = "Town";
+        public int PkPoints;
+        public DateTime ChatBanUntil;
+        public uint Credits;
     }
 
     public sealed class Connection
@@ -26,17 +46,20 @@ namespace Server
         public TcpClient Client;
         public NetworkStream Stream;
         public readonly object SendLock = new();
+        public string IP = string.Empty;
         public Account Account;
+        public Character Character;
         public bool InGame;
     }
 
-    public static class Program
+    public static partial class Program
     {
         static readonly object Lock = new();
         static readonly Dictionary<string, Account> Accounts = new();
         static readonly List<Connection> Connections = new();
         static int nextConnectionId = 1;
         static int nextCharacterIndex = 1;
+        static int nextAccountIndex = 1;
         static TcpListener listener;
 
         static readonly Dictionary<string, Action<string[]>> Commands = new()
@@ -46,6 +69,9 @@ namespace Server
             // group NAME:MAP:HP:MP ... pushes a group to the players in game; endgroup ends it.
             ["group"] = args => Broadcast(new ServerPackets.GroupStatus { Members = args.Select(ParseMember).ToList() }),
             ["endgroup"] = args => Broadcast(new ServerPackets.GroupStatus()),
+            // admin NAME makes the account an admin and opens its server window; window NAME only opens it.
+            ["admin"] = args => OpenWindow(args, true),
+            ["window"] = args => OpenWindow(args, false),
         };
 
         static ServerPackets.GroupStatus.Member ParseMember(string text)
@@ -105,7 +131,7 @@ namespace Server
             while (true)
             {
                 TcpClient client = listener.AcceptTcpClient();
-                Connection c = new() { Client = client, Stream = client.GetStream() };
+                Connection c = new() { Client = client, Stream = client.GetStream(), IP = (client.Client.RemoteEndPoint as IPEndPoint)?.Address.ToString() ?? string.Empty };
                 lock (Lock)
                 {
                     c.Id = nextConnectionId++;
@@ -138,9 +164,11 @@ namespace Server
                 // A fault in a handler drops this connection only, not the whole server.
                 Log("[" + c.Id + "] Error: " + e);
             }
-            lock (Lock) Connections.Remove(c);
+            bool listed;
+            lock (Lock) listed = Connections.Remove(c);
             c.Client.Close();
-            Log("[" + c.Id + "] Disconnected");
+            // A connection the admin kicked was logged then.
+            if (listed) Activity("[" + c.Id + "] " + (c.Character?.Info.Name ?? c.Account?.Name ?? "Connection") + " disconnected");
         }
 
         static string Describe(Packet p)
@@ -172,47 +200,76 @@ namespace Server
                 case ClientPackets.StartGame start:
                     StartGame(c, start);
                     break;
+                case ClientPackets.ServerAdmin admin:
+                    ServerAdmin(c, admin);
+                    break;
+                case ClientPackets.Chat chat:
+                    Chat(c, chat);
+                    break;
             }
         }
 
         static void Login(Connection c, ClientPackets.Login p)
         {
             List<SelectInfo> characters = null;
+            Account banned = null;
             if (!string.IsNullOrEmpty(p.AccountID))
             {
                 lock (Lock)
                 {
                     if (!Accounts.TryGetValue(p.AccountID, out Account account))
-                    {
-                        account = new Account { Name = p.AccountID, Password = p.Password };
-                        account.Characters.Add(new SelectInfo { Index = nextCharacterIndex++, Name = p.AccountID });
-                        Accounts[p.AccountID] = account;
-                        Log("Created account " + p.AccountID);
-                    }
-                    if (account.Password == p.Password)
+                        account = NewAccount(p.AccountID, p.Password, c.IP);
+                    if (account.Banned && account.BanUntil > DateTime.Now)
+                        banned = account;
+                    else if (account.Password == p.Password)
                     {
                         c.Account = account;
+                        c.Character = null;
                         c.InGame = false;
-                        characters = new List<SelectInfo>(account.Characters);
+                        account.LastDate = DateTime.Now;
+                        account.LastIP = c.IP;
+                        characters = account.Characters.Select(x => x.Info).ToList();
                     }
                 }
             }
-            if (characters != null)
+            if (banned != null)
+            {
+                Activity("[" + c.Id + "] " + banned.Name + " refused: banned");
+                Send(c, new ServerPackets.LoginBanned { Reason = banned.BanReason ?? string.Empty, ExpiryDate = banned.BanUntil });
+            }
+            else if (characters != null)
+            {
+                Activity("[" + c.Id + "] " + c.Account.Name + " logged in from " + c.IP);
                 Send(c, new ServerPackets.LoginSuccess { Characters = characters });
+            }
             else
                 Send(c, new ServerPackets.Login { Result = (byte)(string.IsNullOrEmpty(p.AccountID) ? 0 : 1) });
         }
 
+        // Makes an account with one character named as the account; called under Lock.
+        static Account NewAccount(string name, string password, string ip)
+        {
+            Account account = new() { Index = nextAccountIndex++, Name = name, Password = password, CreationDate = DateTime.Now, CreationIP = ip ?? string.Empty };
+            account.Characters.Add(new Character { Info = new SelectInfo { Index = nextCharacterIndex++, Name = name } });
+            Accounts[name] = account;
+            Log("Created account " + name);
+            return account;
+        }
+
         static void StartGame(Connection c, ClientPackets.StartGame p)
         {
-            SelectInfo character;
+            Character character;
             lock (Lock)
             {
-                character = c.Account?.Characters.FirstOrDefault(x => x.Index == p.CharacterIndex);
-                if (character != null) c.InGame = true;
+                character = c.Account?.Characters.FirstOrDefault(x => x.Info.Index == p.CharacterIndex);
+                if (character != null)
+                {
+                    c.Character = character;
+                    c.InGame = true;
+                }
             }
             Send(c, new ServerPackets.StartGame { Result = (byte)(character != null ? 1 : 0), Resolution = 0 });
-            if (character != null) Log("[" + c.Id + "] " + character.Name + " entered the game");
+            if (character != null) Activity("[" + c.Id + "] " + character.Info.Name + " entered the game");
         }
 
         public static void Send(Connection c, Packet p)

@@ -1087,4 +1087,6 @@ public enum ServerPacketIds : short
     MobileActionResult = 23,
     IdleCombatUpdate = 24,
     GroupStatus = 25,
+    ServerAdmin = 26,
+    Chat = 27,
 }

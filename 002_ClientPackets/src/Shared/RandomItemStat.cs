@@ -1,0 +1,9 @@
+namespace Shared;
+
+/// <summary>
+/// One roll of random item stats. The balance editor copies its public fields, in this order, as
+/// the keys of a new roll when the server sends none.
+/// </summary>
+public class RandomItemStat
+{
+}
