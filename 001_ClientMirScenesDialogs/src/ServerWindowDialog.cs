@@ -172,7 +172,7 @@ namespace Client.MirScenes.Dialogs
             x = PlaceBar("Database", x, () => _dbPanel?.Show());
             x = PlaceBar("Config", x, () => _configPanel?.Show());
             x = PlaceBar("Bugs", x, () => _bugPanel?.Show());
-            x = PlaceBar("Exp", x, () => _expPanel?.Show());
+            x = PlaceBar("Exp", x, () => _expPanel?.ShowPanel());
             CreateMenuButton("X", Size.Width - 26, 8, Hide, 18);
 
             // Prev and Next share the broadcast box's row; SelectTab shows them only on Players

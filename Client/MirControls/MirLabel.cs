@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Client.MirGraphics;
@@ -50,13 +51,32 @@ namespace Client.MirControls
                     g.FillRectangle(brush, r);
             if (_text.Length > 0)
             {
-                TextFormatFlags format = DrawFormat | TextFormatFlags.NoPadding;
-                if (OutLine)
-                    foreach (Point offset in new[] { new Point(-1, 0), new Point(1, 0), new Point(0, -1), new Point(0, 1) })
-                        TextRenderer.DrawText(g, _text, _font, new Rectangle(r.X + 1 + offset.X, r.Y + 1 + offset.Y, r.Width - 2, r.Height - 2), Faded(OutLineColour), format);
-                TextRenderer.DrawText(g, _text, _font, new Rectangle(r.X + 1, r.Y + 1, r.Width - 2, r.Height - 2), Faded(ForeColour), format);
+                TextFormatFlags format = DrawFormat | TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix;
+                string[] lines = _text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+                if (lines.Length == 1)
+                    DrawText(g, _text, new Rectangle(r.X + 1, r.Y + 1, r.Width - 2, r.Height - 2), format);
+                else
+                {
+                    // Lines of several stand a fixed row apart (at least 14 pixels, the font's
+                    // height and 2), so that a row under the mouse is found from its height.
+                    int row = Math.Max(14, TextRenderer.MeasureText("Ag", _font).Height + 2), y = r.Y + 1;
+                    foreach (string line in lines)
+                    {
+                        int height = Math.Max(row, TextRenderer.MeasureText(line, _font, new Size(r.Width - 2, 0), format).Height + 2);
+                        DrawText(g, line, new Rectangle(r.X + 1, y, r.Width - 2, height), format);
+                        y += height;
+                    }
+                }
             }
             DrawBorder();
+        }
+
+        private void DrawText(Graphics g, string text, Rectangle box, TextFormatFlags format)
+        {
+            if (OutLine)
+                foreach (Point offset in new[] { new Point(-1, 0), new Point(1, 0), new Point(0, -1), new Point(0, 1) })
+                    TextRenderer.DrawText(g, text, _font, new Rectangle(box.X + offset.X, box.Y + offset.Y, box.Width, box.Height), Faded(OutLineColour), format);
+            TextRenderer.DrawText(g, text, _font, box, Faded(ForeColour), format);
         }
     }
 }

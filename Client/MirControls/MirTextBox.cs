@@ -39,7 +39,7 @@ namespace Client.MirControls
             {
                 MirControl root = box;
                 while (root.Parent != null) root = root.Parent;
-                bool shown = box.Visible && root == MirScene.ActiveScene;
+                bool shown = box.Visible && root == MirScene.ActiveScene && !Covered(box);
                 if (shown)
                 {
                     box.TextBox.Bounds = box.DisplayRectangle;
@@ -48,6 +48,20 @@ namespace Client.MirControls
                 }
                 if (box.TextBox.Visible != shown) box.TextBox.Visible = shown;
             }
+        }
+
+        /// <summary>Whether a filled control drawn after it (a panel opened over it) hides the box.</summary>
+        private static bool Covered(MirControl control)
+        {
+            Rectangle r = control.DisplayRectangle;
+            for (MirControl c = control; c.Parent != null; c = c.Parent)
+            {
+                List<MirControl> siblings = c.Parent.Controls;
+                for (int i = siblings.IndexOf(c) + 1; i < siblings.Count; i++)
+                    if (siblings[i].Visible && siblings[i].DrawControlTexture && siblings[i].DisplayRectangle.IntersectsWith(r))
+                        return true;
+            }
+            return false;
         }
 
         public override void Dispose()

@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using Client.Admin;
+using Client.MirControls;
+using Client.MirGraphics;
+using Client.MirNetwork;
+using Client.MirScenes;
+using Client.MirScenes.Dialogs;
+using Xunit;
+
+namespace Client.Tests
+{
+    /// <summary>The server window against the stand-in, opened by its admin command.</summary>
+    public class ServerWindowTests : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture _server;
+        private GameScene _scene;
+        private ServerWindowDialog _window;
+
+        public ServerWindowTests(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        private void Open(string account, string command = "admin")
+        {
+            _scene = Loop.LogIn(_server.Port, account);
+            _window = _scene.ServerWindow;
+            _server.Command(command + " " + account);
+            Loop.Until(() => _window.Visible && Status().Length > 0 && Status() != "Server window");
+        }
+
+        private string Status() => _window.Controls.OfType<MirLabel>().First().Text;
+
+        private static IEnumerable<MirControl> All(MirControl root) => root.Controls.SelectMany(c => new[] { c }.Concat(All(c)));
+
+        private static MirLabel Label(MirControl root, string text) => All(root).OfType<MirLabel>().First(l => l.Text == text && l.Visible);
+
+        private static T Panel<T>(MirControl root, string typeName) where T : MirControl => All(root).OfType<T>().First(c => c.GetType().Name == typeName);
+
+        /// <summary>The whole text of a ScrollText (a private class of the window).</summary>
+        private static string Text(MirControl scroll) => (string)scroll.GetType().GetProperty("Text").GetValue(scroll);
+
+        private MirControl Pane() => Panel<MirControl>(_window, "ScrollText");
+
+        private void Click(MirControl control) => Ui.Click(_scene, control);
+
+        /// <summary>Clicks list line n of a ScrollText where its own HitLine finds it.</summary>
+        private void ClickLine(MirControl scroll, int n)
+        {
+            var hit = scroll.GetType().GetMethod("HitLine");
+            Point p = Enumerable.Range(0, scroll.Size.Height).Select(y => new Point(scroll.DisplayLocation.X + 20, scroll.DisplayLocation.Y + y))
+                .First(q => (int)hit.Invoke(scroll, new object[] { q }) == n);
+            p.Y += 3;
+            CMain.MPoint = p;
+            Ui.Press(_scene, p, p);
+        }
+
+        [Fact]
+        public void AdminCommandOpensTheWindowWithItsStatusAndEachLogLineOnceAndXHidesIt()
+        {
+            Open("boss");
+            Assert.Matches(@"^P:1 real:1 M:0 C:\d+ delay:\S* running:True admin:True$", Status());
+
+            // A frame's poll goes out before the first reply is in: the lines still show once.
+            using (Bitmap frame = new Bitmap(8, 8))
+            {
+                DXManager.Graphics = Graphics.FromImage(frame);
+                CMain.Time += 5000;
+                _window.Draw();
+                DXManager.Graphics.Dispose();
+                DXManager.Graphics = null;
+            }
+            DateTime settled = DateTime.Now.AddSeconds(1);
+            Loop.Until(() => DateTime.Now > settled);
+            Assert.Single(Text(Pane()).Split('\n'), l => l.Contains("boss entered the game"));
+
+            Click(Label(_window, "X"));
+            Assert.False(_window.Visible);
+        }
+
+        [Fact]
+        public void NonAdminWindowShowsTheRefusal()
+        {
+            Open("guest", "window");
+            Assert.Equal("Not an admin account.", Status());
+        }
+
+        [Fact]
+        public void BroadcastReachesTheChatBoxAndEachTabShowsItsOwnChannel()
+        {
+            Open("herald");
+            Click(Label(_window, "Chat"));
+            All(_window).OfType<MirTextBox>().First(b => b.Visible).Text = "Hear ye";
+            Click(Label(_window, "Broadcast"));
+            Loop.Until(() => Status() == "Broadcast sent" && _scene.ChatDialog.History.Any(m => m.Text == "Hear ye"));
+
+            Click(Label(_window, "Chat"));
+            Loop.Until(() => Text(Pane()).Contains("Broadcast by herald: Hear ye"));
+            Click(Label(_window, "Logs"));
+            Loop.Until(() => Text(Pane()).Contains("herald entered the game"));
+            Assert.DoesNotContain("Hear ye", Text(Pane()));
+        }
+
+        [Fact]
+        public void ControlBarReachesTheServerAndShowsItsResult()
+        {
+            Open("keeper");
+            Click(Label(_window, "Reload NPCs"));
+            Loop.Until(() => Status() == "NPCs reloaded");
+            Assert.NotNull(_server.ReadLineContaining("Reload NPCs requested by keeper"));
+            Click(Label(_window, "Export WK"));
+            Loop.Until(() => Status().StartsWith("Exported WordKillers-"));
+        }
+
+        [Fact]
+        public void PlayerRowOpensItsDetailAndSaveChangesIt()
+        {
+            Open("warden");
+            Click(Label(_window, "Players"));
+            Loop.Until(() => Text(Pane()).Contains("warden"));
+            int index = int.Parse(Text(Pane()).Split('\n').First(l => l.Contains(" warden ")).Split(' ')[0]);
+
+            // Rows map to lines after the header: the third row is list line 3.
+            var rows = new MemoryStream();
+            using (var w = new BinaryWriter(rows))
+            {
+                w.Write(3); w.Write(0); w.Write(3);
+                foreach ((int i, string name) in new[] { (9001, "ghost1"), (9002, "ghost2"), (index, "warden") })
+                {
+                    w.Write(i); w.Write(name); w.Write("acct"); w.Write("ip"); w.Write(1); w.Write("Town");
+                    w.Write(false); w.Write(false); w.Write(false); w.Write(false); w.Write((byte)0);
+                }
+            }
+            _window.OnAdminResponse(new ServerPackets.ServerAdmin { Op = (ushort)ServerAdminOp.ListPlayers, Ok = true, Payload = rows.ToArray() });
+            ClickLine(Pane(), 3);
+            MirControl panel = Panel<MirControl>(_window, "ServerWindowPlayerPanel");
+            List<MirTextBox> boxes = panel.Controls.OfType<MirTextBox>().ToList();
+            Loop.Until(() => panel.Visible && boxes[0].Text == "warden");
+
+            boxes[1].Text = "9";
+            Click(Label(panel, "Save name/lv"));
+            Loop.Until(() => Status() == "Player updated");
+            Click(Label(panel, "Refresh"));
+            Loop.Until(() => boxes[1].Text == "9");
+
+            Click(Label(panel, "Kick"));
+            Loop.Until(() => !Network.Connected);
+        }
+
+        [Fact]
+        public void AccountsAreSearchedCreatedAndChanged()
+        {
+            Open("registrar");
+            Click(Label(_window, "Accounts"));
+            MirControl panel = Panel<MirControl>(_window, "ServerWindowAccountPanel");
+            MirControl list = Panel<MirControl>(panel, "ScrollText");
+            Loop.Until(() => Text(list).Contains("registrar"));
+
+            List<MirTextBox> boxes = panel.Controls.OfType<MirTextBox>().ToList();
+            boxes[0].Text = "newbie";
+            Click(Label(panel, "Create"));
+            Loop.Until(() => Status() == "Account updated" && Text(list).Contains(" newbie gold:0"));
+            Assert.StartsWith("Accounts (1)", Text(list));
+
+            boxes[1].Text = "250";
+            Click(Label(panel, "Set gold"));
+            Loop.Until(() => Text(list).Contains(" newbie gold:250"));
+            ClickLine(list, 1);
+            Loop.Until(() => boxes.Last().Text.Contains("Gold 250") && boxes.Last().Text.Contains("1 character(s)"));
+        }
+
+        [Fact]
+        public void DatabaseConfigBugsAndExpOpenTheirPanels()
+        {
+            Open("clerk");
+            foreach ((string button, string panel) in new[] { ("Database", "ServerWindowDbPanel"), ("Config", "ServerWindowConfigPanel"), ("Bugs", "ServerWindowBugPanel"), ("Exp", "ServerWindowExpPanel") })
+            {
+                Click(Label(_window, button));
+                MirControl shown = Panel<MirControl>(_window, panel);
+                Assert.True(shown.Visible);
+                Assert.Same(shown, _window.Controls.Last());
+            }
+        }
+
+        [Fact]
+        public void PayloadStringsAndFieldsComeBackAndNullIsEmpty()
+        {
+            var stream = new MemoryStream();
+            using (var w = new BinaryWriter(stream))
+            {
+                ServerAdminBinary.WriteString(w, null);
+                ServerAdminBinary.WriteFields(w, new List<(string Name, string Type, string Value)> { ("TestServer", "bool", "true"), ("Name", "string", null) });
+                ServerAdminBinary.WriteStrings(w, new[] { "a", "b" });
+                ServerAdminBinary.WritePoint(w, new Point(3, -4));
+            }
+            ServerAdminBinary.ReadPayload(stream.ToArray(), r =>
+            {
+                Assert.Equal(string.Empty, ServerAdminBinary.ReadString(r));
+                Assert.Equal(new[] { ("TestServer", "bool", "true"), ("Name", "string", "") }, ServerAdminBinary.ReadFields(r));
+                Assert.Equal(new[] { "a", "b" }, ServerAdminBinary.ReadStrings(r));
+                Assert.Equal(new Point(3, -4), ServerAdminBinary.ReadPoint(r));
+                Assert.Equal(r.BaseStream.Length, r.BaseStream.Position);
+            });
+            ServerAdminBinary.ReadPayload(null, r => Assert.Equal(0, r.BaseStream.Length));
+        }
+
+        [Fact]
+        public void EachRequestIsAnsweredUnderTheNameTheWindowHandles()
+        {
+            var pairs = new[]
+            {
+                (ServerAdminOp.Players, ServerAdminOp.ListPlayers), (ServerAdminOp.PlayerDetail, ServerAdminOp.GetPlayerDetails),
+                (ServerAdminOp.PlayerAction, ServerAdminOp.SavePlayer), (ServerAdminOp.AccountSearch, ServerAdminOp.ListAccounts),
+                (ServerAdminOp.AccountDetail, ServerAdminOp.GetAccountDetails), (ServerAdminOp.AccountAction, ServerAdminOp.SaveAccount),
+                (ServerAdminOp.GetConfig, ServerAdminOp.GetServerConfig), (ServerAdminOp.ConfigGet, ServerAdminOp.GetServerConfig),
+                (ServerAdminOp.SetConfig, ServerAdminOp.SaveServerConfig), (ServerAdminOp.Analytics, ServerAdminOp.GetAnalytics),
+                (ServerAdminOp.DbGet, ServerAdminOp.ListDbRecords), (ServerAdminOp.DbGetRecord, ServerAdminOp.GetDbRecord),
+                (ServerAdminOp.ExpList, ServerAdminOp.GetExperienceList), (ServerAdminOp.SaveEntityFile, ServerAdminOp.SaveExperienceList),
+            };
+            Assert.All(pairs, p => Assert.Equal(p.Item2, p.Item1));
+        }
+    }
+}
