@@ -6,9 +6,10 @@ set -e
 cd "$(dirname "$0")"
 dotnet build -nologo -v q Client/Client.csproj
 dotnet build -nologo -v q stubs/Server/Server.csproj
+dotnet build -nologo -v q stubs/McpBridge/McpBridge.csproj
 export MONO_IOMAP=all
 client=(mono Client/bin/Debug/net48/Client.exe "$@")
 [ -n "$DISPLAY" ] || client=(xvfb-run -a "${client[@]}")
 (sleep 1; exec "${client[@]}") &
-trap 'kill %1 2>/dev/null; pkill -f Client/bin/Debug/net48/Client.exe 2>/dev/null || true' EXIT
+trap 'kill %1 2>/dev/null; pkill -f Client/bin/Debug/net48/Client.exe 2>/dev/null; pkill -f PlayerAgents.exe 2>/dev/null || true' EXIT
 mono stubs/Server/bin/Debug/net48/Server.exe

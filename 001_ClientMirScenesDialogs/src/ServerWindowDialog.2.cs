@@ -426,8 +426,8 @@ namespace Client.MirScenes.Dialogs
             ReadOccupancyBox();
             ReadSpeedBox(false);
 
-            _pendingServerIp = "127.0.0.1";
-            _pendingServerPort = 7000;
+            _pendingServerIp = Settings.IPAddress;
+            _pendingServerPort = Settings.Port;
             // Clearing the pending start and the config intent means no later config reply can
             // start the fleet a second time.
             _startAfterLimits = false;
@@ -442,8 +442,8 @@ namespace Client.MirScenes.Dialogs
         {
             ReadOccupancyBox();
             ReadSpeedBox(false);
-            _pendingServerIp = "127.0.0.1";
-            _pendingServerPort = 7000;
+            _pendingServerIp = Settings.IPAddress;
+            _pendingServerPort = Settings.Port;
             await _fleet.StopAndBuildAsync(_pendingServerIp, _pendingServerPort);
         }
 

@@ -121,6 +121,7 @@ namespace Client.Admin
         /// <summary>Starts agents until Occupancy of them run, and stops those past it.</summary>
         public Task StartOccupancyAsync(string ip, int port)
         {
+            SaveLocalSettings();
             if (!Available)
             {
                 Append("PlayerAgents runtime was not found next to this client.");
@@ -138,9 +139,13 @@ namespace Client.Admin
             return Task.CompletedTask;
         }
 
-        /// <summary>Stops every agent, then starts the occupancy again with the current settings.</summary>
+        /// <summary>
+        /// Stops every agent, then builds the runtime from its project when this client runs from a
+        /// source tree that holds it (stubs/PlayerAgents), and puts it next to the client.
+        /// </summary>
         public async Task StopAndBuildAsync(string ip, int port)
         {
+            SaveLocalSettings();
             Busy = true;
             RaiseChanged();
             int stopped;
@@ -150,9 +155,37 @@ namespace Client.Admin
                 foreach (string name in _agents.Keys.ToList()) Stop(name);
             }
             Append("Stopped " + stopped + " agent(s).");
-            await Task.Delay(500);
+            string project = null;
+            for (DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null && project == null; dir = dir.Parent)
+                if (File.Exists(Path.Combine(dir.FullName, "stubs", "PlayerAgents", "PlayerAgents.csproj")))
+                    project = Path.Combine(dir.FullName, "stubs", "PlayerAgents", "PlayerAgents.csproj");
+            if (project == null)
+                Append("No runtime project found above this client: nothing to build.");
+            else
+                await Task.Run(() => Build(project));
             Busy = false;
-            await StartOccupancyAsync(ip, port);
+            RaiseChanged();
+        }
+
+        private void Build(string project)
+        {
+            string output = Path.Combine(Path.GetTempPath(), "PlayerAgents-build");
+            using Process build = Process.Start(new ProcessStartInfo("dotnet", "build -nologo -v q -o \"" + output + "\" \"" + project + "\"")
+            {
+                UseShellExecute = false,
+                CreateNoWindow = true,
+                RedirectStandardOutput = true,
+            });
+            string log = build.StandardOutput.ReadToEnd();
+            build.WaitForExit();
+            if (build.ExitCode != 0)
+            {
+                Append("Build failed:\r\n" + log.Trim());
+                return;
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(RuntimePath));
+            File.Copy(Path.Combine(output, "PlayerAgents.exe"), RuntimePath, true);
+            Append("Built the runtime: " + RuntimePath);
         }
 
         /// <summary>The line sent to the agents: the command and its argument; "" when a say has nothing to say.</summary>

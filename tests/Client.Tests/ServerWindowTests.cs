@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -37,7 +38,7 @@ namespace Client.Tests
 
         private static IEnumerable<MirControl> All(MirControl root) => root.Controls.SelectMany(c => new[] { c }.Concat(All(c)));
 
-        private static MirLabel Label(MirControl root, string text) => All(root).OfType<MirLabel>().First(l => l.Text == text && l.Visible);
+        private static MirLabel Label(MirControl root, string text) => All(root).OfType<MirLabel>().FirstOrDefault(l => l.Text == text && l.Visible);
 
         private static T Panel<T>(MirControl root, string typeName) where T : MirControl => All(root).OfType<T>().First(c => c.GetType().Name == typeName);
 
@@ -183,6 +184,145 @@ namespace Client.Tests
                 MirControl shown = Panel<MirControl>(_window, panel);
                 Assert.True(shown.Visible);
                 Assert.Same(shown, _window.Controls.Last());
+            }
+        }
+
+        private MirControl AgentPanel() => _window.Controls.First(c => c.Controls.OfType<MirLabel>().Any(l => l.Text == "Occupancy"));
+
+        private void Pick(MirControl panel, string command)
+        {
+            Click(panel.Controls.OfType<MirDropDownBox>().Last());
+            Click(Label(panel, command));
+        }
+
+        [Fact]
+        public void AgentsStartTakeCommandsAndLeave()
+        {
+            Open("marshal");
+            Click(Label(_window, "Agents"));
+            MirControl panel = AgentPanel();
+            List<MirTextBox> boxes = panel.Controls.OfType<MirTextBox>().ToList();
+            List<MirControl> columns = panel.Controls.Where(c => c.GetType().Name == "ScrollText").ToList();
+            Assert.Equal("Local fleet controls enabled.", Text(columns[2]));
+            try
+            {
+                boxes[0].Text = "2";
+                Click(Label(panel, "Start"));
+                RosterUntil(panel, roster => roster.Contains("Aldren") && roster.Contains("Borin"));
+
+                // None selected: the command goes to every agent.
+                Pick(panel, "say");
+                boxes[2].Text = "hi all";
+                Click(Label(panel, "Send"));
+                Assert.NotNull(_server.ReadLineContaining("Chat Message=hi all"));
+                Assert.NotNull(_server.ReadLineContaining("Chat Message=hi all"));
+
+                ClickLine(columns[0], 0);
+                Loop.Until(() => Text(columns[2]).Contains("Aldren: Said: hi all") && !Text(columns[2]).Contains("Borin"));
+                Pick(panel, "recall");
+                boxes[2].Text = "marshal";
+                Click(Label(panel, "Send"));
+                Assert.NotNull(_server.ReadLineContaining("Recall Aldren"));
+            }
+            finally
+            {
+                boxes[0].Text = "0";
+                Click(Label(panel, "Start"));
+            }
+            RosterUntil(panel, roster => roster == "No agents online.");
+        }
+
+        /// <summary>Refreshes the agents' roster until it reads as wanted.</summary>
+        private void RosterUntil(MirControl panel, Func<string, bool> done)
+        {
+            MirControl list = panel.Controls.First(c => c.GetType().Name == "ScrollText");
+            long refresh = 0;
+            Loop.Until(() =>
+            {
+                if (CMain.Time > refresh) { refresh = CMain.Time + 500; Click(Label(panel, "Refresh")); }
+                return done(Text(list));
+            }, 40);
+        }
+
+        [Fact]
+        public void AgentSettingsArePushedAndKeptForTheNextStart()
+        {
+            Open("tuner");
+            Click(Label(_window, "Agents"));
+            MirControl panel = AgentPanel();
+            MirControl output = panel.Controls.Last(c => c.GetType().Name == "ScrollText");
+            bool debug = Label(panel, "[x] Debug") == null;
+            Click(All(panel).OfType<MirLabel>().First(l => l.Text.EndsWith("] Debug")));
+            Loop.Until(() => Text(output).Contains("Saved agent settings on this server."));
+
+            List<MirTextBox> boxes = panel.Controls.OfType<MirTextBox>().ToList();
+            boxes[0].Text = "0";
+            boxes[1].Text = "1";
+            Click(Label(panel, "Start"));
+            if (Label(panel, "[x] TestServer (required >1x)") is MirLabel on) Click(on);
+            boxes[1].Text = "3";
+            Click(Label(panel, "Start"));
+            Assert.Contains("Enabled TestServer (required for agent speed > 1x).", Text(output));
+
+            // The client starts again: a new window reads what was kept.
+            _scene = new GameScene();
+            _window = _scene.ServerWindow;
+            _window.ShowWindow();
+            Click(Label(_window, "Agents"));
+            panel = AgentPanel();
+            Assert.Equal("3.0", panel.Controls.OfType<MirTextBox>().ElementAt(1).Text);
+            Assert.NotNull(Label(panel, "[x] TestServer (required >1x)"));
+            Assert.NotNull(Label(panel, (debug ? "[x]" : "[ ]") + " Debug"));
+        }
+
+        [Fact]
+        public void McpChatComesBackFromTheBridgeAndAWrongSecretOrNoBridgeIsShown()
+        {
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mcp-bridge.json");
+            string kept = File.ReadAllText(file);
+            int port = ServerFixture.FreePort();
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(root, "stubs"))) root = Path.GetDirectoryName(root);
+            string bridgeFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
+            File.WriteAllText(bridgeFile, "{ \"BridgeHttpPort\": " + port + ", \"BridgeHttpSecret\": \"s1\" }");
+            File.WriteAllText(file, File.ReadAllText(bridgeFile));
+            Process bridge = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(root, "stubs", "McpBridge", "bin", "Debug", "net48", "McpBridge.exe") + "\" \"" + bridgeFile + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            try
+            {
+                Assert.StartsWith("MCP bridge listening", bridge.StandardOutput.ReadLine());
+                Open("oracle");
+                Click(Label(_window, "MCP"));
+                MirTextBox box = _window.Controls.OfType<MirTextBox>().Single(b => b.Visible);
+                MirControl transcript = _window.Controls.Where(c => c.GetType().Name == "ScrollText").ElementAt(1);
+
+                box.Text = "how goes";
+                Click(Label(_window, "MCP Send"));
+                Assert.EndsWith("You: how goes\r\nMCPBridge: I read \"how goes\" (2 words).", Text(transcript));
+                Assert.Equal(string.Empty, box.Text);
+
+                File.WriteAllText(file, "{ \"BridgeHttpPort\": " + port + ", \"BridgeHttpSecret\": \"wrong\" }");
+                box.Text = "again";
+                Click(Label(_window, "MCP Send"));
+                Assert.Contains("401", Text(transcript));
+                Assert.Equal("again", box.Text);
+
+                bridge.Kill();
+                bridge.WaitForExit();
+                File.WriteAllText(file, File.ReadAllText(bridgeFile));
+                string before = Text(transcript);
+                Click(Label(_window, "MCP Send"));
+                Assert.NotEqual(before, Text(transcript));
+                Assert.Equal("again", box.Text);
+            }
+            finally
+            {
+                if (!bridge.HasExited) bridge.Kill();
+                File.WriteAllText(file, kept);
+                File.Delete(bridgeFile);
             }
         }
 
