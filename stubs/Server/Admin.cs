@@ -13,6 +13,7 @@ namespace Server
     public static partial class Program
     {
         const int PageSize = 100;
+        const string NotSupported = "Not supported by the stand-in.";
         const int MaxLogLines = 500;
         static long nextLogSeq = 1;
         static readonly Dictionary<ServerAdminLogChannel, List<(long Seq, string Text)>> Logs =
@@ -309,7 +310,8 @@ namespace Server
                     return null;
                 }
                 default:
-                    return "Not supported by the stand-in.";
+                    string answer = AnswerDatabase(c, op, r, w);
+                    return answer != NotSupported ? answer : AnswerSettings(c, op, r, w);
             }
         }
 

@@ -14,19 +14,19 @@ using Xunit;
 
 namespace Client.Tests
 {
-    /// <summary>The server window against the stand-in, opened by its admin command.</summary>
-    public class ServerWindowTests : IClassFixture<ServerFixture>
+    /// <summary>What the tests of the server window share: the stand-in, and the window opened by its admin command.</summary>
+    public abstract class WindowTestBase : IClassFixture<ServerFixture>
     {
-        private readonly ServerFixture _server;
-        private GameScene _scene;
-        private ServerWindowDialog _window;
+        protected readonly ServerFixture _server;
+        protected GameScene _scene;
+        protected ServerWindowDialog _window;
 
-        public ServerWindowTests(ServerFixture server)
+        protected WindowTestBase(ServerFixture server)
         {
             _server = server;
         }
 
-        private void Open(string account, string command = "admin")
+        protected void Open(string account, string command = "admin")
         {
             _scene = Loop.LogIn(_server.Port, account);
             _window = _scene.ServerWindow;
@@ -34,23 +34,23 @@ namespace Client.Tests
             Loop.Until(() => _window.Visible && Status().Length > 0 && Status() != "Server window");
         }
 
-        private string Status() => _window.Controls.OfType<MirLabel>().First().Text;
+        protected string Status() => _window.Controls.OfType<MirLabel>().First().Text;
 
-        private static IEnumerable<MirControl> All(MirControl root) => root.Controls.SelectMany(c => new[] { c }.Concat(All(c)));
+        protected static IEnumerable<MirControl> All(MirControl root) => root.Controls.SelectMany(c => new[] { c }.Concat(All(c)));
 
-        private static MirLabel Label(MirControl root, string text) => All(root).OfType<MirLabel>().FirstOrDefault(l => l.Text == text && l.Visible);
+        protected static MirLabel Label(MirControl root, string text) => All(root).OfType<MirLabel>().FirstOrDefault(l => l.Text == text && l.Visible);
 
-        private static T Panel<T>(MirControl root, string typeName) where T : MirControl => All(root).OfType<T>().First(c => c.GetType().Name == typeName);
+        protected static T Panel<T>(MirControl root, string typeName) where T : MirControl => All(root).OfType<T>().First(c => c.GetType().Name == typeName);
 
         /// <summary>The whole text of a ScrollText (a private class of the window).</summary>
-        private static string Text(MirControl scroll) => (string)scroll.GetType().GetProperty("Text").GetValue(scroll);
+        protected static string Text(MirControl scroll) => (string)scroll.GetType().GetProperty("Text").GetValue(scroll);
 
-        private MirControl Pane() => Panel<MirControl>(_window, "ScrollText");
+        protected MirControl Pane() => Panel<MirControl>(_window, "ScrollText");
 
-        private void Click(MirControl control) => Ui.Click(_scene, control);
+        protected void Click(MirControl control) => Ui.Click(_scene, control);
 
         /// <summary>Clicks list line n of a ScrollText where its own HitLine finds it.</summary>
-        private void ClickLine(MirControl scroll, int n)
+        protected void ClickLine(MirControl scroll, int n)
         {
             var hit = scroll.GetType().GetMethod("HitLine");
             Point p = Enumerable.Range(0, scroll.Size.Height).Select(y => new Point(scroll.DisplayLocation.X + 20, scroll.DisplayLocation.Y + y))
@@ -58,6 +58,15 @@ namespace Client.Tests
             p.Y += 3;
             CMain.MPoint = p;
             Ui.Press(_scene, p, p);
+        }
+
+    }
+
+    /// <summary>The server window against the stand-in, opened by its admin command.</summary>
+    public class ServerWindowTests : WindowTestBase
+    {
+        public ServerWindowTests(ServerFixture server) : base(server)
+        {
         }
 
         [Fact]
