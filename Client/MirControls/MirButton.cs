@@ -18,6 +18,7 @@ namespace Client.MirControls
         public string Text { get { return _label.Text; } set { _label.Text = value; } }
         public Font Font { get { return _label.Font; } set { _label.Font = value; } }
         public new Color ForeColour { get { return _label.ForeColour; } set { _label.ForeColour = value; } }
+        public Color FontColour { get { return ForeColour; } set { ForeColour = value; } }
 
         protected override int DrawIndex
         {

@@ -52,6 +52,8 @@ namespace Client.MirControls
             if (_text.Length > 0)
             {
                 TextFormatFlags format = DrawFormat | TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix;
+                // Without WordBreak a line stays whole, running past the label's edge if it must.
+                if ((format & TextFormatFlags.WordBreak) == 0) format |= TextFormatFlags.SingleLine | TextFormatFlags.NoClipping;
                 string[] lines = _text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                 if (lines.Length == 1)
                     DrawText(g, _text, new Rectangle(r.X + 1, r.Y + 1, r.Width - 2, r.Height - 2), format);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Drawing;
 
 namespace Client.MirGraphics
@@ -10,9 +11,17 @@ namespace Client.MirGraphics
         public static readonly Size BlankSize = new Size(32, 32);
         private static readonly Color BlankColour = Color.FromArgb(255, 48, 48, 52);
 
+        private readonly Dictionary<int, Size> _sizes = new Dictionary<int, Size>();
+
+        /// <summary>A library whose listed images have their own size; the others are BlankSize.</summary>
+        public MLibrary(params (int Index, Size Size)[] sizes)
+        {
+            foreach ((int index, Size size) in sizes) _sizes[index] = size;
+        }
+
         public Size GetSize(int index)
         {
-            return BlankSize;
+            return _sizes.TryGetValue(index, out Size size) ? size : BlankSize;
         }
 
         public void Draw(int index, Rectangle area, float opacity)
@@ -20,12 +29,16 @@ namespace Client.MirGraphics
             if (index < 0) return;
             using SolidBrush brush = new SolidBrush(Color.FromArgb((int)(255 * opacity), BlankColour));
             DXManager.Graphics.FillRectangle(brush, area);
+            // A lighter edge shows where a blank image (a button, an icon) stands.
+            using Pen pen = new Pen(Color.FromArgb((int)(255 * opacity), 96, 96, 104));
+            DXManager.Graphics.DrawRectangle(pen, area.X, area.Y, area.Width - 1, area.Height - 1);
         }
     }
 
     public static class Libraries
     {
         public static readonly MLibrary Prguse = new MLibrary(), Prguse2 = new MLibrary(), Items = new MLibrary(),
-            MagIcon = new MLibrary(), BuffIcon = new MLibrary(), Title = new MLibrary();
+            MagIcon = new MLibrary(), BuffIcon = new MLibrary(),
+            Title = new MLibrary((728, new Size(336, 420)));
     }
 }

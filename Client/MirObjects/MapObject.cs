@@ -10,5 +10,6 @@ namespace Client.MirObjects
 
     public sealed class UserObject : MapObject
     {
+        public string GuildName = string.Empty;
     }
 }

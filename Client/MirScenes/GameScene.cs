@@ -17,11 +17,17 @@ namespace Client.MirScenes
     {
         public static GameScene Scene;
         public static UserObject User => MapObject.User;
+        /// <summary>Until when another inspect request waits.</summary>
+        public static long InspectTime;
 
         public readonly ChatDialog ChatDialog;
         public readonly GroupStatusPanel GroupStatusPanel;
         public readonly OptionDialog OptionDialog;
         public readonly ServerWindowDialog ServerWindow;
+        public readonly GuildDialog GuildDialog;
+        public readonly GuildTerritoryDialog GuildTerritoryDialog;
+        public readonly WeeklyLeaderboardDialog WeeklyLeaderboardDialog;
+        public readonly InspectDialog InspectDialog;
 
         public GameScene()
         {
@@ -31,6 +37,10 @@ namespace Client.MirScenes
             // Hidden until the server opens it; drawn as a child so that its polling runs.
             ServerWindow = new ServerWindowDialog { Parent = this };
             ServerWindow.Location = new Point(System.Math.Max(0, (Size.Width - ServerWindow.Size.Width) / 2), ServerWindow.Location.Y);
+            GuildDialog = new GuildDialog { Parent = this };
+            GuildTerritoryDialog = new GuildTerritoryDialog { Parent = this };
+            WeeklyLeaderboardDialog = new WeeklyLeaderboardDialog { Parent = this, Visible = false };
+            InspectDialog = new InspectDialog { Parent = this };
             ChatDialog.ReceiveChat("Welcome, " + User?.Name + ".", ChatType.System);
             SoundManager.PlayMusic();
         }
@@ -63,6 +73,19 @@ namespace Client.MirScenes
                 case S.Chat chat:
                     ChatDialog.ReceiveChat(chat.Message, ChatType.System);
                     break;
+                case S.GuildStatus guild:
+                    User.GuildName = guild.GuildName;
+                    GuildDialog.Ranks = guild.Ranks;
+                    break;
+                case S.GuildTerritoryPage page:
+                    GuildTerritoryDialog.ShowPage(page.Entries);
+                    break;
+                case S.WeeklyLeaderboard leaderboard:
+                    WeeklyLeaderboardDialog.ReceiveLeaderboard(leaderboard);
+                    break;
+                case S.PlayerInspect inspect:
+                    InspectDialog.ShowInspect(inspect);
+                    break;
             }
         }
 
@@ -76,6 +99,8 @@ namespace Client.MirScenes
                     if (OptionDialog.Visible) OptionDialog.Hide();
                     else OptionDialog.Show();
                 }
+                else if (bind.function == KeybindOptions.WeeklyLeaderboard)
+                    WeeklyLeaderboardDialog.Toggle();
             }
         }
 

@@ -72,6 +72,11 @@ namespace Server
             // admin NAME makes the account an admin and opens its server window; window NAME only opens it.
             ["admin"] = args => OpenWindow(args, true),
             ["window"] = args => OpenWindow(args, false),
+            // territories pushes the guild territory page; guild NAME [GUILD] sets a character's guild.
+            ["territories"] = args => Broadcast(TerritoryPage()),
+            ["guild"] = SetGuild,
+            // tally NAME METRIC AMOUNT grows a character's weekly tally (1 gold, 2 experience, 3 boss kills).
+            ["tally"] = Tally,
         };
 
         static ServerPackets.GroupStatus.Member ParseMember(string text)
@@ -91,6 +96,7 @@ namespace Server
             int port = ReadPort();
             if (args.Length > 0 && int.TryParse(args[0], out int argPort)) port = argPort;
 
+            lock (Lock) SeedLeaderboard();
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Log("Listening on 127.0.0.1:" + port);
@@ -206,6 +212,15 @@ namespace Server
                 case ClientPackets.Chat chat:
                     Chat(c, chat);
                     break;
+                case ClientPackets.PurchaseGuildTerritory purchase:
+                    PurchaseTerritory(c, purchase);
+                    break;
+                case ClientPackets.GetWeeklyLeaderboard board:
+                    Send(c, Leaderboard(c, board.MetricId));
+                    break;
+                case ClientPackets.Inspect inspect:
+                    Inspect(c, inspect);
+                    break;
             }
         }
 
@@ -269,7 +284,9 @@ namespace Server
                 }
             }
             Send(c, new ServerPackets.StartGame { Result = (byte)(character != null ? 1 : 0), Resolution = 0 });
-            if (character != null) Activity("[" + c.Id + "] " + character.Info.Name + " entered the game");
+            if (character == null) return;
+            Activity("[" + c.Id + "] " + character.Info.Name + " entered the game");
+            SendGuild(c);
         }
 
         public static void Send(Connection c, Packet p)

@@ -1089,4 +1089,8 @@ public enum ServerPacketIds : short
     GroupStatus = 25,
     ServerAdmin = 26,
     Chat = 27,
+    GuildTerritoryPage = 60,
+    GuildStatus = 61,
+    WeeklyLeaderboard = 62,
+    PlayerInspect = 63,
 }
