@@ -44,7 +44,8 @@ namespace Client.Admin
 
         public static readonly string[] Commands = { "recall", "say", "status" };
 
-        private readonly SynchronizationContext _context = SynchronizationContext.Current;
+        /// <summary>The window's loop, where Changed is raised; none when made outside a message loop.</summary>
+        private readonly SynchronizationContext _context = System.Windows.Forms.Application.MessageLoop ? SynchronizationContext.Current : null;
         private readonly object _lock = new object();
         private readonly Dictionary<string, Process> _agents = new Dictionary<string, Process>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, List<string>> _output = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
