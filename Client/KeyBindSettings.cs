@@ -9,6 +9,9 @@ namespace Client
         Skillbar1, Skillbar2, Skillbar3, Skillbar4, Skillbar5, Skillbar6, Skillbar7, Skillbar8,
         Skillbar9, Skillbar10, Skillbar11, Skillbar12, Skillbar13, Skillbar14, Skillbar15, Skillbar16,
         Options,
+        Inventory,
+        Character,
+        Hero,
     }
 
     /// <summary>A key and the modifiers it needs: 1 when Ctrl (or "~") must be held, 0 when it must not.</summary>
@@ -30,7 +33,7 @@ namespace Client
 
         /// <summary>
         /// F1-F8 use skills 1-8; with "~" or Ctrl held, as the skill mode says, they use 9-16. O
-        /// opens the options.
+        /// opens the options, I the inventory, C the character window and H the hero window.
         /// </summary>
         public KeyBindSettings()
         {
@@ -43,6 +46,9 @@ namespace Client
                     RequireTilde = (byte)(i >= 8 && Settings.SkillMode ? 1 : 0)
                 });
             Keylist.Add(new KeyBind { function = KeybindOptions.Options, Key = Keys.O });
+            Keylist.Add(new KeyBind { function = KeybindOptions.Inventory, Key = Keys.I });
+            Keylist.Add(new KeyBind { function = KeybindOptions.Character, Key = Keys.C });
+            Keylist.Add(new KeyBind { function = KeybindOptions.Hero, Key = Keys.H });
         }
     }
 }

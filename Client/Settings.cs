@@ -24,7 +24,7 @@ namespace Client
         /// <summary>True for the "~" skill mode, false for "Ctrl".</summary>
         public static bool SkillMode;
         public static byte Volume = 100, MusicVolume = 100;
-        public static bool HideProfessionBuffs, GroupPanel = true;
+        public static bool HideProfessionBuffs, GroupPanel = true, ExpandedBuffWindow = true;
         public static ClientLanguage Language = ClientLanguage.English;
 
         /// <summary>Text of the language file loaded last, by key.</summary>

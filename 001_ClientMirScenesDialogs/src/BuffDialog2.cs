@@ -331,6 +331,9 @@ namespace Client.MirScenes.Dialogs
                     Index = 30;
                 }
 
+                // Width holds at most ten 23 px slots, and each full ten adds a 24 px row: 7 buffs
+                // give 161 x 24, and 15 give 230 x 48.
+                Size = new Size((_buffCount > 10 ? 10 : _buffCount) * 23, 24 + ((_buffCount / 10) * 24));
                 var newLocX = Location.X - Size.Width + oldWidth;
                 var newLocY = Location.Y;
 
@@ -339,16 +342,13 @@ namespace Client.MirScenes.Dialogs
                 _buffCountLabel.Visible = false;
 
                 _expandCollapseButton.Location = new Point(Size.Width - 15, 0);
-
-                // Width holds at most ten 23 px slots, and each full ten adds a 24 px row: 7 buffs
-                // give 161 x 24, and 15 give 230 x 48.
-                Size = new Size((_buffCount > 10 ? 10 : _buffCount) * 23, 24 + ((_buffCount / 10) * 24));
             }
             else if (_buffCount > 0 && !Settings.ExpandedBuffWindow)
             {
                 int oldWidth = Size.Width;
                 Index = 20;
 
+                Size = new Size(44, 34);
                 var newLocX = Location.X - Size.Width + oldWidth;
                 var newLocY = Location.Y;
 
@@ -361,7 +361,6 @@ namespace Client.MirScenes.Dialogs
                 _buffCountLabel.BringToFront();
 
                 _expandCollapseButton.Location = new Point(Size.Width - 15, 0);
-                Size = new Size(44, 34);
             }
 
 

@@ -312,6 +312,9 @@ namespace Client.MirScenes.Dialogs
                     Index = 30;
                 }
 
+                // Width is capped at ten 23 px slots, and each full ten adds a 24 px row: 12 buffs
+                // give 230 x 48.
+                Size = new Size((_buffCount > 10 ? 10 : _buffCount) * 23, 24 + ((_buffCount / 10) * 24));
                 var newLocX = Location.X - Size.Width + oldWidth;
                 var newLocY = Location.Y;
 
@@ -320,16 +323,13 @@ namespace Client.MirScenes.Dialogs
                 _buffCountLabel.Visible = false;
 
                 _expandCollapseButton.Location = new Point(Size.Width - 15, 0);
-
-                // Width is capped at ten 23 px slots, and each full ten adds a 24 px row: 12 buffs
-                // give 230 x 48.
-                Size = new Size((_buffCount > 10 ? 10 : _buffCount) * 23, 24 + ((_buffCount / 10) * 24));
             }
             else if (_buffCount > 0 && !Settings.ExpandedBuffWindow)
             {
                 int oldWidth = Size.Width;
                 Index = MaxBuffsPerDialog;
 
+                Size = new Size(44, 34);
                 var newLocX = Location.X - Size.Width + oldWidth;
                 var newLocY = Location.Y;
 
@@ -343,7 +343,6 @@ namespace Client.MirScenes.Dialogs
                 _buffCountLabel.BringToFront();
 
                 _expandCollapseButton.Location = new Point(Size.Width - 15, 0);
-                Size = new Size(44, 34);
             }
 
 

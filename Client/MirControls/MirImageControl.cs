@@ -8,6 +8,8 @@ namespace Client.MirControls
     {
         public MLibrary Library;
         public int Index = -1;
+        /// <summary>The buff an icon of the buff panels stands for.</summary>
+        public Buff Buff;
 
         /// <summary>With no size of its own, the control takes its image's size.</summary>
         public override Size Size

@@ -51,7 +51,10 @@ namespace Client.MirControls
                     g.FillRectangle(brush, r);
             if (_text.Length > 0)
             {
-                TextFormatFlags format = DrawFormat | TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix;
+                // Mono's TextRenderer clips each box at the font's height, which cuts off the
+                // underscores drawn just below it: the text is clipped to the label instead.
+                TextFormatFlags format = DrawFormat | TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix | TextFormatFlags.NoClipping;
+                g.SetClip(r);
                 string[] lines = _text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                 if (lines.Length == 1)
                     DrawText(g, _text, new Rectangle(r.X + 1, r.Y + 1, r.Width - 2, r.Height - 2), format);
@@ -67,6 +70,7 @@ namespace Client.MirControls
                         y += height;
                     }
                 }
+                g.ResetClip();
             }
             DrawBorder();
         }

@@ -91,6 +91,7 @@ namespace Server
             int port = ReadPort();
             if (args.Length > 0 && int.TryParse(args[0], out int argPort)) port = argPort;
 
+            AddGameCommands();
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Log("Listening on 127.0.0.1:" + port);
@@ -207,6 +208,7 @@ namespace Server
                     Chat(c, chat);
                     break;
             }
+            Game(c, p);
         }
 
         static void Login(Connection c, ClientPackets.Login p)

@@ -530,6 +530,17 @@ public enum ItemGrade : byte
     ItemGradeBlessingOfTheForge,
 }
 
+/// <summary>What an item is, and so where it is worn.</summary>
+public enum ItemType : byte
+{
+    Nothing,
+    Weapon,
+    Armour,
+    Necklace,
+    Bracelet,
+    Ring,
+}
+
 public enum CodexStat : byte
 {
     MaxDC,
@@ -1089,4 +1100,11 @@ public enum ServerPacketIds : short
     GroupStatus = 25,
     ServerAdmin = 26,
     Chat = 27,
+
+    AddBuff = 40,
+    RemoveBuff = 41,
+    PauseBuff = 42,
+    SetCompass = 43,
+    UserLocation = 44,
+    UserInformation = 45,
 }
