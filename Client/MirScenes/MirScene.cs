@@ -71,7 +71,8 @@ namespace Client.MirScenes
             using (SolidBrush brush = new SolidBrush(Color.FromArgb(220, 10, 10, 10)))
                 DXManager.Graphics.FillRectangle(brush, box);
             DXManager.Graphics.DrawRectangle(Pens.Gray, box);
-            TextRenderer.DrawText(DXManager.Graphics, MouseControl.Hint, font, new Point(p.X + 2, p.Y + 2), Color.White);
+            // Unclipped, as in MirLabel: Mono's clip at the font's height cuts off underscores.
+            TextRenderer.DrawText(DXManager.Graphics, MouseControl.Hint, font, new Point(p.X + 2, p.Y + 2), Color.White, TextFormatFlags.NoPrefix | TextFormatFlags.NoClipping);
             font.Dispose();
         }
     }
