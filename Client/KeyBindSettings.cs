@@ -9,6 +9,9 @@ namespace Client
         Skillbar1, Skillbar2, Skillbar3, Skillbar4, Skillbar5, Skillbar6, Skillbar7, Skillbar8,
         Skillbar9, Skillbar10, Skillbar11, Skillbar12, Skillbar13, Skillbar14, Skillbar15, Skillbar16,
         Options,
+        Inventory,
+        Character,
+        Hero,
         WeeklyLeaderboard,
     }
 
@@ -31,7 +34,8 @@ namespace Client
 
         /// <summary>
         /// F1-F8 use skills 1-8; with "~" or Ctrl held, as the skill mode says, they use 9-16. O
-        /// opens the options, L the weekly leaderboard.
+        /// opens the options, I the inventory, C the character window, H the hero window and L the
+        /// weekly leaderboard.
         /// </summary>
         public KeyBindSettings()
         {
@@ -44,6 +48,9 @@ namespace Client
                     RequireTilde = (byte)(i >= 8 && Settings.SkillMode ? 1 : 0)
                 });
             Keylist.Add(new KeyBind { function = KeybindOptions.Options, Key = Keys.O });
+            Keylist.Add(new KeyBind { function = KeybindOptions.Inventory, Key = Keys.I });
+            Keylist.Add(new KeyBind { function = KeybindOptions.Character, Key = Keys.C });
+            Keylist.Add(new KeyBind { function = KeybindOptions.Hero, Key = Keys.H });
             Keylist.Add(new KeyBind { function = KeybindOptions.WeeklyLeaderboard, Key = Keys.L });
         }
     }

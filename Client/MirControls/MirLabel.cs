@@ -51,9 +51,12 @@ namespace Client.MirControls
                     g.FillRectangle(brush, r);
             if (_text.Length > 0)
             {
-                TextFormatFlags format = DrawFormat | TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix;
-                // Without WordBreak a line stays whole, running past the label's edge if it must.
-                if ((format & TextFormatFlags.WordBreak) == 0) format |= TextFormatFlags.SingleLine | TextFormatFlags.NoClipping;
+                // Mono's TextRenderer clips each box at the font's height, which cuts off the
+                // underscores drawn just below it: wrapped text is clipped to the label instead,
+                // and a line without WordBreak stays whole, running past the label's edge if it must.
+                TextFormatFlags format = DrawFormat | TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix | TextFormatFlags.NoClipping;
+                if ((format & TextFormatFlags.WordBreak) == 0) format |= TextFormatFlags.SingleLine;
+                else g.SetClip(r);
                 string[] lines = _text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                 if (lines.Length == 1)
                     DrawText(g, _text, new Rectangle(r.X + 1, r.Y + 1, r.Width - 2, r.Height - 2), format);
@@ -69,6 +72,7 @@ namespace Client.MirControls
                         y += height;
                     }
                 }
+                g.ResetClip();
             }
             DrawBorder();
         }

@@ -97,6 +97,7 @@ namespace Server
             if (args.Length > 0 && int.TryParse(args[0], out int argPort)) port = argPort;
 
             lock (Lock) SeedLeaderboard();
+            AddGameCommands();
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Log("Listening on 127.0.0.1:" + port);
@@ -222,6 +223,7 @@ namespace Server
                     Inspect(c, inspect);
                     break;
             }
+            Game(c, p);
         }
 
         static void Login(Connection c, ClientPackets.Login p)
