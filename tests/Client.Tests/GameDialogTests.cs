@@ -91,6 +91,22 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void PausedBuffStaysPastItsEndUntilItGoesOn()
+        {
+            _scene = Loop.LogIn(_server.Port, "pauser");
+            _server.Command("buff pauser Haste 1");
+            _server.Command("pausebuff pauser Haste");
+            Loop.Until(() => _scene.Buffs.Count == 1 && _scene.Buffs[0].Paused && Icons(_scene.BuffsDialog).Count == 1);
+            DateTime later = DateTime.Now.AddSeconds(1.5);
+            Loop.Until(() => DateTime.Now > later);
+            Assert.Equal("Haste\nPaused", Icons(_scene.BuffsDialog)[0].Hint);
+            Assert.True(Icons(_scene.BuffsDialog)[0].Index >= 0);
+
+            _server.Command("pausebuff pauser Haste");
+            Loop.Until(() => _scene.Buffs.Count == 0);
+        }
+
+        [Fact]
         public void HidingProfessionBuffsInTheOptionsRemovesTheirIcons()
         {
             _scene = Loop.LogIn(_server.Port, "smith");
