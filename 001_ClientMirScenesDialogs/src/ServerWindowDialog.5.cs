@@ -388,6 +388,8 @@ namespace Client.MirScenes.Dialogs
                     // subtract one.
                     lines.Insert(0, string.Format("Monsters ({0})  page {1}. Click a row.", _monsterTotal, _monsterPage + 1));
                 });
+                // A system page hides the list; the monsters asked for replace that page.
+                if (!_monsterLabel.Visible) { ShowSettings(); _settings.Visible = false; }
                 _monsterLabel.ShowText(string.Join("\r\n", lines));
             }
         }
@@ -548,8 +550,9 @@ namespace Client.MirScenes.Dialogs
                         _note.Text = _shownNote + "\r\nNo image for " + file;
                         return;
                     }
-                    // Opens the PNG in the shell's default viewer for that file type.
-                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(path) { UseShellExecute = true });
+                    // Opens the PNG in the default viewer for that file type: the shell's, or xdg-open's where
+                    // the shell cannot open a file (Mono on Linux).
+                    System.Diagnostics.Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + path + "\"") : new System.Diagnostics.ProcessStartInfo(path) { UseShellExecute = true });
                     _note.Text = _shownNote + "\r\nOpened " + path;
                 });
             }

@@ -1,6 +1,6 @@
 // Stand-in for the game server's admin handling behind the client's server window: it answers
 // ClientPackets.ServerAdmin requests from the in-memory accounts and characters of Program.cs,
-// keeps the log channels and a small config in memory, and handles chat lines.
+// keeps the log channels in memory, and handles chat lines.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,21 +18,6 @@ namespace Server
         static long nextLogSeq = 1;
         static readonly Dictionary<ServerAdminLogChannel, List<(long Seq, string Text)>> Logs =
             Enum.GetValues(typeof(ServerAdminLogChannel)).Cast<ServerAdminLogChannel>().ToDictionary(x => x, x => new List<(long Seq, string Text)>());
-
-        static readonly List<(string Name, string Type, string Value)> Config = new()
-        {
-            ("TestServer", "bool", "false"),
-            ("DevSpeedFactor", "float", "1.0"),
-            ("AutoStartPlayerAgents", "bool", "false"),
-            ("AutoStartPlayerAgentCount", "int", "0"),
-            ("AutoStartMcpBridge", "bool", "false"),
-            ("MaxIP", "ushort", "50"),
-            ("MaxUser", "ushort", "500"),
-            ("AllowLogin", "bool", "true"),
-            ("AllowStartGame", "bool", "true"),
-            ("AllowNewAccount", "bool", "true"),
-            ("AllowNewCharacter", "bool", "true"),
-        };
 
         public static void AddLog(ServerAdminLogChannel channel, string text)
         {
@@ -293,20 +278,6 @@ namespace Server
                     AddLog(ServerAdminLogChannel.Agent, agent + ": " + text);
                     foreach (Connection x in Connections.Where(x => x.Character != null && string.Equals(x.Character.Info.Name, agent, StringComparison.OrdinalIgnoreCase)).ToList())
                         Send(x, new ServerPackets.Chat { Message = text });
-                    return null;
-                }
-                case ServerAdminOp.GetServerConfig:
-                    ServerAdminBinary.WriteFields(w, Config);
-                    return null;
-                case ServerAdminOp.SaveServerConfig:
-                {
-                    List<(string Name, string Type, string Value)> fields = ServerAdminBinary.ReadFields(r);
-                    foreach ((string Name, string Type, string Value) f in fields)
-                    {
-                        int i = Config.FindIndex(x => x.Name == f.Name);
-                        if (i >= 0) Config[i] = f; else Config.Add(f);
-                    }
-                    Activity("Config saved by " + by + ": " + string.Join(", ", fields.Select(f => f.Name + "=" + f.Value)));
                     return null;
                 }
                 default:

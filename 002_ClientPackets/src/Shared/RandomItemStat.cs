@@ -6,4 +6,8 @@ namespace Shared;
 /// </summary>
 public class RandomItemStat
 {
+    public byte AcChance, AcStepChance, AcMax;
+    public byte DcChance, DcStepChance, DcMax;
+    public byte DuraChance, DuraMax;
+    public bool Cursed;
 }
