@@ -6,7 +6,6 @@ using Client.MirControls;
 using Client.MirGraphics;
 using Client.MirNetwork;
 using Client.MirSounds;
-using ClientPackets = Shared.ClientPackets;
 
 namespace Client.MirScenes.Dialogs
 {
@@ -203,10 +202,8 @@ namespace Client.MirScenes.Dialogs
                 SelectIndex = Page * 80;
             }
 
-            // The loop bound TransmogArray.Length + randomAmount reduces to SelectIndex + 80, e.g.
-            // Page 1 runs i from 0 to 159 and writes cells 80 to 159 too.
-            int randomAmount = SelectIndex + 80 - TransmogArray.Length;
-            for (int i = 0; i < TransmogArray.Length + randomAmount; i++)
+            // The 80 shown cells take this page's entries.
+            for (int i = 0; i < 80; i++)
             {
 
 
@@ -415,11 +412,13 @@ namespace Client.MirScenes.Dialogs
         }
 
         /// <summary>
-        /// Shows only the first 80 slots. The grid contents and Page are left unchanged.
+        /// Shows only the first 80 slots, filled with the current page of the known looks.
         /// </summary>
         public void Show()
         {
             Visible = true;
+            UpdateTransmogArray();
+            UpdateInterface();
             foreach (var cell in itemGrid)
             {
                 if (cell.ItemSlot < 80)

@@ -39,7 +39,7 @@ namespace Client.MirGraphics
 
     public static class Libraries
     {
-        public static readonly MLibrary Prguse = new MLibrary(), Prguse2 = new MLibrary(), Title = new MLibrary((728, new Size(336, 420))),
+        public static readonly MLibrary Prguse = new MLibrary((2448, new Size(400, 600))), Prguse2 = new MLibrary(), Title = new MLibrary((728, new Size(336, 420))),
             Items = new MLibrary { Colour = Color.FromArgb(255, 110, 90, 60) },
             MagIcon = new MLibrary { ImageSize = new Size(22, 22), Colour = Color.FromArgb(255, 60, 100, 150) },
             BuffIcon = new MLibrary { ImageSize = new Size(22, 22), Colour = Color.FromArgb(255, 60, 100, 150) };

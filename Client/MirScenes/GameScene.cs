@@ -22,6 +22,11 @@ namespace Client.MirScenes
         public static UserObject User => MapObject.User;
         /// <summary>Until when another inspect request waits.</summary>
         public static long InspectTime;
+        /// <summary>The inventory cell whose item is picked up, if any.</summary>
+        public static MirItemCell SelectedCell;
+        public static uint Credit;
+        /// <summary>The looks the player knows, for items and for armour, as the server sent them.</summary>
+        public static UserItem[] KnownTransmogifyItem = new UserItem[0], KnownTransmogifyArmour = new UserItem[0];
 
         public readonly ChatDialog ChatDialog;
         public readonly GroupStatusPanel GroupStatusPanel;
@@ -31,6 +36,8 @@ namespace Client.MirScenes
         public readonly GuildTerritoryDialog GuildTerritoryDialog;
         public readonly WeeklyLeaderboardDialog WeeklyLeaderboardDialog;
         public readonly InspectDialog InspectDialog;
+        public readonly TransmogifyItemDialog TransmogifyItemDialog;
+        public readonly TransmogifyArmourDialog TransmogifyArmourDialog;
 
         /// <summary>The player's buffs, as the server sent them.</summary>
         public readonly List<Buff> Buffs = new List<Buff>();
@@ -68,6 +75,8 @@ namespace Client.MirScenes
             GuildTerritoryDialog = new GuildTerritoryDialog { Parent = this };
             WeeklyLeaderboardDialog = new WeeklyLeaderboardDialog { Parent = this, Visible = false };
             InspectDialog = new InspectDialog { Parent = this };
+            TransmogifyItemDialog = new TransmogifyItemDialog { Parent = this, Visible = false };
+            TransmogifyArmourDialog = new TransmogifyArmourDialog { Parent = this, Visible = false };
             ChatDialog.ReceiveChat("Welcome, " + User?.Name + ".", ChatType.System);
             SoundManager.PlayMusic();
         }
@@ -126,6 +135,19 @@ namespace Client.MirScenes
                     break;
                 case S.PlayerInspect inspect:
                     InspectDialog.ShowInspect(inspect);
+                    break;
+                case S.TransmogifyInfo transmogify:
+                    Credit = transmogify.Credit;
+                    KnownTransmogifyItem = transmogify.Items.ToArray();
+                    KnownTransmogifyArmour = transmogify.Armours.ToArray();
+                    break;
+                case S.OpenTransmogify open when open.Armour:
+                    TransmogifyArmourDialog.Show();
+                    InventoryDialog.Show();
+                    break;
+                case S.OpenTransmogify:
+                    TransmogifyItemDialog.Show();
+                    InventoryDialog.Show();
                     break;
                 case S.AddBuff add:
                     Buffs.RemoveAll(b => b.Type == add.Type);

@@ -44,7 +44,14 @@ namespace Server
         {
             seed = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "items.txt"));
             foreach (string[] w in seed.Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length >= 3 && w[0] == "item"))
-                Items[w[1]] = new ItemInfo { Name = w[1], Type = (ItemType)Enum.Parse(typeof(ItemType), w[2]), Stats = ParseStats(w.Skip(3)) };
+                Items[w[1]] = new ItemInfo
+                {
+                    Name = w[1],
+                    Type = (ItemType)Enum.Parse(typeof(ItemType), w[2]),
+                    Grade = (ItemGrade)Enum.Parse(typeof(ItemGrade), Token(w, "Grade", "None")),
+                    Unique = (SpecialItemMode)Enum.Parse(typeof(SpecialItemMode), Token(w, "Unique", "None")),
+                    Stats = ParseStats(w.Skip(3).Where(t => !t.StartsWith("Grade=") && !t.StartsWith("Unique="))),
+                };
 
             // buff NAME TYPE SECONDS [STAT=N ...] gives a buff (0 seconds: permanent); buffs NAME COUNT SECONDS gives COUNT buffs of types not held.
             Commands["buff"] = args => Player(args, 3, "buff NAME TYPE SECONDS [STAT=N ...]", (c, g) =>
@@ -88,6 +95,8 @@ namespace Server
             Commands["equip"] = args => Player(args, 2, "equip NAME ITEM", (c, g) => Move(c, g, g.User.Bag, g.User.Worn, args[1]));
             Commands["unequip"] = args => Player(args, 2, "unequip NAME ITEM", (c, g) => Move(c, g, g.User.Worn, g.User.Bag, args[1]));
         }
+
+        static string Token(string[] words, string name, string otherwise) => words.FirstOrDefault(w => w.StartsWith(name + "="))?.Substring(name.Length + 1) ?? otherwise;
 
         static int[] ParseStats(IEnumerable<string> words)
         {

@@ -77,6 +77,8 @@ namespace Server
             ["guild"] = SetGuild,
             // tally NAME METRIC AMOUNT grows a character's weekly tally (1 gold, 2 experience, 3 boss kills).
             ["tally"] = Tally,
+            // transmog NAME [armour] opens a transmogify window, as an NPC would.
+            ["transmog"] = OpenTransmogify,
         };
 
         static ServerPackets.GroupStatus.Member ParseMember(string text)
@@ -222,6 +224,9 @@ namespace Server
                 case ClientPackets.Inspect inspect:
                     Inspect(c, inspect);
                     break;
+                case ClientPackets.TransmogifyItem transmogify:
+                    Transmogify(c, transmogify);
+                    break;
             }
             Game(c, p);
         }
@@ -264,9 +269,10 @@ namespace Server
         }
 
         // Makes an account with one character named as the account; called under Lock.
+        // A new account starts with 1000 credits, to spend on looks.
         static Account NewAccount(string name, string password, string ip)
         {
-            Account account = new() { Index = nextAccountIndex++, Name = name, Password = password, CreationDate = DateTime.Now, CreationIP = ip ?? string.Empty };
+            Account account = new() { Index = nextAccountIndex++, Name = name, Password = password, CreationDate = DateTime.Now, CreationIP = ip ?? string.Empty, Credits = 1000 };
             account.Characters.Add(new Character { Info = new SelectInfo { Index = nextCharacterIndex++, Name = name } });
             Accounts[name] = account;
             Log("Created account " + name);
@@ -289,6 +295,7 @@ namespace Server
             if (character == null) return;
             Activity("[" + c.Id + "] " + character.Info.Name + " entered the game");
             SendGuild(c);
+            lock (Lock) Send(c, TransmogifyInfo(c));
         }
 
         public static void Send(Connection c, Packet p)

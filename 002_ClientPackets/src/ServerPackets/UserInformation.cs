@@ -26,10 +26,10 @@ namespace ServerPackets
             Equipment = ReadItems(reader);
         }
 
-        private static List<UserItem> ReadItems(BinaryReader reader)
+        public static List<UserItem> ReadItems(BinaryReader reader)
         {
-            // An id, a name, a type and a stat count make at least 14 bytes an item.
-            int count = ReadCount(reader, 14);
+            // An id, a name, a type, a grade, a unique mode, a stat count and a look make at least 19 bytes an item.
+            int count = ReadCount(reader, 19);
             List<UserItem> items = new List<UserItem>(count);
             for (int i = 0; i < count; i++) items.Add(new UserItem(reader));
             return items;

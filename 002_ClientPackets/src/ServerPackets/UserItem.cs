@@ -8,6 +8,8 @@ public sealed class ItemInfo
 {
     public string Name = string.Empty;
     public ItemType Type;
+    public ItemGrade Grade;
+    public SpecialItemMode Unique;
     public int[] Stats = new int[0];
 
     public ItemInfo() { }
@@ -16,6 +18,8 @@ public sealed class ItemInfo
     {
         Name = reader.ReadString();
         Type = (ItemType)reader.ReadByte();
+        Grade = (ItemGrade)reader.ReadByte();
+        Unique = (SpecialItemMode)reader.ReadInt16();
         Stats = ReadStats(reader);
     }
 
@@ -23,6 +27,8 @@ public sealed class ItemInfo
     {
         writer.Write(Name ?? string.Empty);
         writer.Write((byte)Type);
+        writer.Write((byte)Grade);
+        writer.Write((short)Unique);
         WriteStats(writer, Stats);
     }
 
@@ -42,11 +48,12 @@ public sealed class ItemInfo
     }
 }
 
-/// <summary>One item a character holds: its own id and what it is.</summary>
+/// <summary>One item a character holds: its own id, what it is, and the item it looks like ("" for itself).</summary>
 public sealed class UserItem
 {
     public ulong UniqueID;
     public ItemInfo Info = new ItemInfo();
+    public string Look = string.Empty;
 
     public string FriendlyName => Info.Name;
 
@@ -56,11 +63,13 @@ public sealed class UserItem
     {
         UniqueID = reader.ReadUInt64();
         Info = new ItemInfo(reader);
+        Look = reader.ReadString();
     }
 
     public void Save(BinaryWriter writer)
     {
         writer.Write(UniqueID);
         Info.Save(writer);
+        writer.Write(Look ?? string.Empty);
     }
 }

@@ -528,6 +528,9 @@ public enum ItemGrade : byte
     Mythical,
     Artifact,
     ItemGradeBlessingOfTheForge,
+    Peerless,
+    VeryRare,
+    Superior,
 }
 
 /// <summary>What an item is, and so where it is worn.</summary>
@@ -539,6 +542,29 @@ public enum ItemType : byte
     Necklace,
     Bracelet,
     Ring,
+    Artefact,
+    Horse,
+    Pets,
+}
+
+/// <summary>The special powers an item may have; an item with any is unique.</summary>
+[System.Flags]
+public enum SpecialItemMode : short
+{
+    None = 0,
+    Paralize = 1,
+    Teleport = 2,
+    Clearring = 4,
+    Protection = 8,
+    Revival = 16,
+    Muscle = 32,
+    Flame = 64,
+    Healing = 128,
+    Probe = 256,
+    Skill = 512,
+    NoDuraLoss = 1024,
+    Blink = 2048,
+    Artifact = 4096,
 }
 
 public enum CodexStat : byte
@@ -1110,4 +1136,12 @@ public enum ServerPacketIds : short
     GuildStatus = 61,
     WeeklyLeaderboard = 62,
     PlayerInspect = 63,
+    TransmogifyInfo = 64,
+    OpenTransmogify = 65,
+}
+
+/// <summary>The kind of panel an NPC window is.</summary>
+public enum PanelType : byte
+{
+    None,
 }
