@@ -66,13 +66,16 @@ namespace Client.Tests
     /// <summary>Runs the client's loop (network, then the active scene) until the condition holds.</summary>
     public static class Loop
     {
+        /// <summary>The client's clock: like CMain's, it runs from the start and never goes back to 0.</summary>
+        private static readonly Stopwatch Clock = Stopwatch.StartNew();
+
         public static void Until(Func<bool> done, int seconds = 15)
         {
             var watch = Stopwatch.StartNew();
             while (!done())
             {
                 Assert.True(watch.Elapsed.TotalSeconds < seconds, "timed out");
-                CMain.Time = watch.ElapsedMilliseconds;
+                CMain.Time = 1000 + Clock.ElapsedMilliseconds;
                 Network.Process();
                 MirScene.ActiveScene?.Process();
                 Thread.Sleep(10);
