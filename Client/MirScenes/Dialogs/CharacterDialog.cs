@@ -9,7 +9,7 @@ namespace Client.MirScenes.Dialogs
     /// A character window (the player's or the hero's): the status rows and the state rows with
     /// their values, each row's hover telling where its value comes from, and the worn items.
     /// </summary>
-    public sealed class CharacterDialog : MirControl
+    public sealed class CharacterDialog : GameWindow
     {
         /// <summary>Each row's title and the stat it shows, or the range from Min to Max.</summary>
         private static readonly (string Title, Kind Min, Kind Max)[] Status =
@@ -35,19 +35,8 @@ namespace Client.MirScenes.Dialogs
         public readonly MirLabel[] StatusValues, StateValues;
         public readonly MirItemCell[] EquipmentCells = new MirItemCell[8];
 
-        public CharacterDialog(string title, Point location)
+        public CharacterDialog(string title, Point location) : base(title, location, new Size(520, 338))
         {
-            Location = location;
-            Size = new Size(520, 338);
-            Movable = true;
-            Sort = true;
-            DrawControlTexture = true;
-            BackColour = Color.FromArgb(220, 16, 16, 20);
-            Border = true;
-            BorderColour = Color.FromArgb(255, 120, 100, 60);
-            Visible = false;
-            new MirLabel { Parent = this, Location = new Point(8, 4), Size = new Size(200, 18), ForeColour = Color.Gold, Text = title, NotControl = true };
-            new MirLabel { Parent = this, Location = new Point(496, 4), Size = new Size(18, 18), Text = "X" }.Click += (o, e) => Hide();
 
             StatusValues = Rows("Status", 4, Status.Length, out StatusRows);
             StateValues = Rows("State", 262, State.Length + 1, out StateRows);
@@ -86,10 +75,5 @@ namespace Client.MirScenes.Dialogs
             return row.Min == row.Max ? stats[(int)row.Min].ToString() : stats[(int)row.Min] + "-" + stats[(int)row.Max];
         }
 
-        public override void Show()
-        {
-            base.Show();
-            BringToFront();
-        }
     }
 }
