@@ -66,6 +66,8 @@ namespace Client
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
+            // A click outside the text boxes takes the keys back from them.
+            ActiveControl = null;
             MPoint = e.Location;
             MirScene.ActiveScene?.HandleMouseDown(e);
         }

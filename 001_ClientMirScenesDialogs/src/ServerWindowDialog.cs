@@ -154,7 +154,8 @@ namespace Client.MirScenes.Dialogs
                 Location = new Point(8, Size.Height - 64),
                 Size = new Size(Size.Width - 120, 18),
                 MaxLength = 200,
-                CanLoseFocus = true
+                CanLoseFocus = true,
+                Visible = false
             };
             CreateMenuButton("Broadcast", Size.Width - 108, Size.Height - 64, () =>
             {
