@@ -266,7 +266,7 @@ namespace Client.MirScenes.Dialogs
                 return set.Count == 0 ? "None" : string.Join(", ", set);
             }
 
-            private static PageSpec[] Pages(ServerAdminDbCatalog catalog)
+            private PageSpec[] Pages(ServerAdminDbCatalog catalog)
             {
                 switch (catalog)
                 {
@@ -276,9 +276,8 @@ namespace Client.MirScenes.Dialogs
                     case ServerAdminDbCatalog.Quests: return QuestPages();
                     case ServerAdminDbCatalog.Magics: return MagicPages();
                     case ServerAdminDbCatalog.Shops: return ShopPages();
-                    // Catalogs without a page list get one empty page. Collect still returns every
-                    // loaded value unchanged.
-                    default: return new[] { new PageSpec { Title = "Fields", Fields = new FieldSpec[0] } };
+                    // Catalogs without a page list get one page of every loaded field.
+                    default: return new[] { new PageSpec { Title = "Fields", Fields = Specs(Ordered(_loaded)).ToArray() } };
                 }
             }
 

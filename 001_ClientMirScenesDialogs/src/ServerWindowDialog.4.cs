@@ -214,9 +214,9 @@ namespace Client.MirScenes.Dialogs
                 _textEditor.TextBox.ScrollBars = ScrollBars.Both;
                 _textEditor.Text = "NPC script, drop file, and map markers show here.";
 
-                // One catalog button is made per enum value, so a new catalog gets a button
-                // without changes here.
-                var altCatalogs = (ServerAdminDbCatalog[])Enum.GetValues(typeof(ServerAdminDbCatalog));
+                // One catalog button is made per enum value (aliases once), so a new catalog gets
+                // a button without changes here.
+                var altCatalogs = Enum.GetValues(typeof(ServerAdminDbCatalog)).Cast<ServerAdminDbCatalog>().Distinct().ToArray();
                 AddButton("Prev", margin, actionTop, () => { if (_page > 0) RequestPage(_page - 1); }, 52);
                 AddButton("Next", margin + 56, actionTop, () =>
                 {
@@ -339,7 +339,9 @@ namespace Client.MirScenes.Dialogs
             {
                 if (catalog == ServerAdminDbCatalog.GameShop) return "Shop";
                 if (catalog == ServerAdminDbCatalog.Npc) return "NPC";
-                return catalog.ToString();
+                // An aliased value may print as its plural twin ("Items"); the label is the singular.
+                string name = catalog.ToString();
+                return Enum.IsDefined(typeof(ServerAdminDbCatalog), name.TrimEnd('s')) ? name.TrimEnd('s') : name;
             }
 
             private static string ShownName(ServerAdminDbCatalog catalog, string name)

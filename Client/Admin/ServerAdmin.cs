@@ -94,7 +94,7 @@ namespace Client.Admin
     }
 
     /// <summary>
-    /// The server's database tables. The plural names are the same tables as the singular ones.
+    /// The server's database tables. The plural names (and Shops) are the same tables as the singular ones (and GameShop).
     /// </summary>
     public enum ServerAdminDbCatalog : byte
     {
@@ -110,7 +110,6 @@ namespace Client.Admin
         Recipe,
         Config,
         Spawns,
-        Shops,
         Warps,
         MapExits,
         ScriptedNpcs,
@@ -120,6 +119,7 @@ namespace Client.Admin
         Npcs = Npc,
         Quests = Quest,
         Magics = Magic,
+        Shops = GameShop,
     }
 
     /// <summary>
