@@ -25,8 +25,8 @@ namespace Client.MirScenes.Dialogs
             private readonly List<int> _indexes = new List<int>();
             private readonly List<string> _names = new List<string>();
             /// <summary>
-            /// File name of the script or drop file last shown. It is cleared when export text
-            /// replaces the footer.
+            /// File name of the script or drop file last shown. It is cleared when a row click,
+            /// markers or export text replace the footer, so Save text never writes them to it.
             /// </summary>
             private string _textFile = string.Empty;
             /// <summary>
@@ -238,18 +238,20 @@ namespace Client.MirScenes.Dialogs
                 AddButton("Regions", editorX + 400, actionTop, ToggleRegions, 64);
 
                 int altGap = 4;
-                // The bottom row is shared evenly. Example: width 600 and 10 catalogs gives (600 -
-                // 16 - 36) / 10 = 54. Math.Max(1, ...) avoids dividing by zero for an empty enum,
-                // and the 48 minimum can push buttons past the panel edge when there are many
-                // catalogs.
-                int altWidth = Math.Max(48, (width - margin * 2 - altGap * (altCatalogs.Length - 1)) / Math.Max(1, altCatalogs.Length));
+                // The bottom row is shared by caption length (two characters of padding each), so
+                // a long name such as "ScriptedNpcs" stays on one line and the row ends at the
+                // panel edge. Math.Max(1, ...) avoids dividing by zero for an empty enum.
+                int altChars = Math.Max(1, altCatalogs.Sum(c => CatalogLabel(c).Length + 2));
+                int altRoom = width - margin * 2 - altGap * (altCatalogs.Length - 1);
+                int altX = margin;
                 for (int i = 0; i < altCatalogs.Length; i++)
                 {
                     // Copied to a local so each button's lambda keeps its own catalog. Capturing
                     // the loop variable i would give every button the value i has after the loop
                     // ends.
                     ServerAdminDbCatalog selected = altCatalogs[i];
-                    AddButton(CatalogLabel(selected), margin + i * (altWidth + altGap), altTop, () =>
+                    int altWidth = altRoom * (CatalogLabel(selected).Length + 2) / altChars;
+                    AddButton(CatalogLabel(selected), altX, altTop, () =>
                     {
                         _catalog = selected;
                         _page = 0;
@@ -259,6 +261,7 @@ namespace Client.MirScenes.Dialogs
                         if (_filterBox != null) _filterBox.Text = string.Empty;
                         RequestPage(0);
                     }, altWidth);
+                    altX += altWidth + altGap;
                 }
 
                 AddButton("Close", Size.Width - 70, 8, () => Visible = false, 90);
@@ -331,6 +334,7 @@ namespace Client.MirScenes.Dialogs
                 // The footer is reset so a script or drop file from the previous record is not
                 // shown next to the new one.
                 _textEditor.Text = "NPC script, drop file, and map markers show here.";
+                _textFile = string.Empty;
                 _hint.Text = "Loading " + _names[line];
                 RequestOpen();
             }
@@ -807,6 +811,9 @@ namespace Client.MirScenes.Dialogs
                     string body = ServerAdminBinary.ReadString(r);
                     _textFile = file;
                     _textIsDrop = dropFile;
+                    // The footer shows the text, even where a drop file covered it.
+                    _dropEditor.Visible = false;
+                    _textEditor.Visible = true;
                     // A "// file" header line is added above the body so the footer shows which
                     // file is open.
                     _textEditor.Text = "// " + file + "\r\n" + body;
@@ -847,6 +854,7 @@ namespace Client.MirScenes.Dialogs
                     }
                 });
                 _textEditor.Text = string.Join("\r\n", lines);
+                _textFile = string.Empty;
                 // Markers are only shown in the footer, and SaveRecord never reads the footer.
                 _hint.Text = "Markers are a view. Save does not write them.";
             }

@@ -23,6 +23,9 @@ namespace Server
         static readonly Dictionary<string, string> DataTexts = new(StringComparer.OrdinalIgnoreCase);
         static short creditRate = 100;
 
+        // The catalog's declared name: ToString may give an alias's ("Items").
+        static string Name(ServerAdminDbCatalog catalog) => typeof(ServerAdminDbCatalog).GetFields().First(f => f.IsStatic && f.GetValue(null).Equals(catalog)).Name;
+
         static string DataPath(string file) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", file);
 
         static SortedDictionary<int, DbRecord> Catalog(ServerAdminDbCatalog catalog)
@@ -76,13 +79,13 @@ namespace Server
                     if (record == null) return "No such record.";
                     foreach ((string name, string _, string value) in ServerAdminBinary.ReadFields(r))
                         if (name != "Index") Set(record, name, value);
-                    Activity(record.Catalog + " " + record.Index + " saved by " + by);
+                    Activity(Name(record.Catalog) + " " + record.Index + " saved by " + by);
                     return null;
                 }
                 case ServerAdminOp.DbCreate:
                 {
                     DbRecord record = NewRecord((ServerAdminDbCatalog)r.ReadByte());
-                    Activity(record.Catalog + " " + record.Index + " created by " + by);
+                    Activity(Name(record.Catalog) + " " + record.Index + " created by " + by);
                     w.Write((byte)record.Catalog);
                     w.Write(record.Index);
                     return null;
@@ -92,7 +95,7 @@ namespace Server
                     ServerAdminDbCatalog catalog = (ServerAdminDbCatalog)r.ReadByte();
                     int index = r.ReadInt32();
                     if (!Catalog(catalog).Remove(index)) return "No such record.";
-                    Activity(catalog + " " + index + " removed by " + by);
+                    Activity(Name(catalog) + " " + index + " removed by " + by);
                     return null;
                 }
                 case ServerAdminOp.DbGetScript:
@@ -143,7 +146,7 @@ namespace Server
                 case ServerAdminOp.DbExport:
                 {
                     ServerAdminDbCatalog catalog = (ServerAdminDbCatalog)r.ReadByte();
-                    string file = "Export-" + catalog + ".txt", text = FormatRecords(Catalog(catalog).Values);
+                    string file = "Export-" + Name(catalog) + ".txt", text = FormatRecords(Catalog(catalog).Values);
                     File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), text);
                     Activity("Exported " + file + " for " + by);
                     ServerAdminBinary.WriteString(w, file);
@@ -157,7 +160,7 @@ namespace Server
                     if (error != null) return error;
                     if (records.Any(x => x.Catalog != catalog)) return "The text holds records of another catalog.";
                     foreach (DbRecord x in records) Catalog(catalog)[x.Index] = x;
-                    Activity("Imported " + records.Count + " " + catalog + " record(s) for " + by);
+                    Activity("Imported " + records.Count + " " + Name(catalog) + " record(s) for " + by);
                     w.Write(records.Count);
                     return null;
                 }
@@ -208,7 +211,7 @@ namespace Server
             SortedDictionary<int, DbRecord> records = Catalog(catalog);
             DbRecord record = new() { Catalog = catalog, Index = records.Count == 0 ? 1 : records.Keys.Max() + 1 };
             if (records.Count > 0) record.Fields = records.Values.First().Fields.Select(x => (x.Name, x.Type, x.Type == "bool" ? "false" : string.Empty)).ToList();
-            Set(record, catalog == ServerAdminDbCatalog.Map ? "Title" : "Name", "New " + catalog + " " + record.Index);
+            Set(record, catalog == ServerAdminDbCatalog.Map ? "Title" : "Name", "New " + Name(catalog) + " " + record.Index);
             return records[record.Index] = record;
         }
 
@@ -217,7 +220,7 @@ namespace Server
             StringBuilder text = new();
             foreach (DbRecord x in records)
             {
-                text.Append('[').Append(x.Catalog).Append(' ').Append(x.Index).Append("]\r\n");
+                text.Append('[').Append(Name(x.Catalog)).Append(' ').Append(x.Index).Append("]\r\n");
                 foreach ((string name, string _, string value) in x.Fields)
                     text.Append(name).Append('=').Append(value.Replace("\r\n", "\n").Replace("\n", "\\n")).Append("\r\n");
                 text.Append("\r\n");

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Client.Admin;
 using Client.MirControls;
 using Client.MirGraphics;
@@ -30,6 +31,9 @@ namespace Client.Tests
         {
             _scene = Loop.LogIn(_server.Port, account);
             _window = _scene.ServerWindow;
+            // Only this test's window takes replies: the windows of earlier scenes would answer them with requests of their own.
+            typeof(ServerAdminClient).GetField(nameof(ServerAdminClient.ResponseReceived), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            ServerAdminClient.ResponseReceived += _window.OnAdminResponse;
             _server.Command(command + " " + account);
             Loop.Until(() => _window.Visible && Status().Length > 0 && Status() != "Server window");
         }
