@@ -193,9 +193,9 @@ namespace Client.MirScenes.Dialogs
 
             private void ShowBasics()
             {
-                // Start of the second column. WidthOf never goes below 640, so this is at least
-                // 320; at 700 it is 350.
-                int half = WidthOf() / 2;
+                // Start of the second column: at 700 it is 350, and never left of the icon box
+                // (which ends at 332).
+                int half = Math.Max(340, WidthOf() / 2);
                 TextField("Name", "Skill name", 4, 24, 78, 110);
                 TextField("Icon", "Skill icon", 210, 24, 70, 48);
                 // Index is shown read-only, as a label.
