@@ -239,6 +239,11 @@ namespace Client.Tests
             After(ServerAdminOp.DbSaveDrop, () => Click(Button("Save text")));
             After(ServerAdminOp.DbGetDrops, () => Click(Button("Drops")));
             Assert.Contains("Antler", Text(Panel<MirControl>(drops, "ScrollText")));
+
+            // Script next takes the footer back from the drop editor, so Save text sends the script.
+            After(ServerAdminOp.DbGetScript, () => Click(Button("Script")));
+            Assert.False(drops.Visible);
+            Assert.StartsWith("// NPCs/Blacksmith.txt", Footer().Text);
         }
 
         [Fact]
