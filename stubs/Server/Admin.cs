@@ -29,6 +29,16 @@ namespace Server
             }
         }
 
+        // Writes one page of rows: the total, the page, the count on it, then each row.
+        static void WritePage<T>(BinaryWriter w, List<T> found, int page, Action<T> row)
+        {
+            List<T> shown = found.Skip(page * PageSize).Take(PageSize).ToList();
+            w.Write(found.Count);
+            w.Write(page);
+            w.Write(shown.Count);
+            foreach (T x in shown) row(x);
+        }
+
         // Printed on the console and kept on the Activity channel.
         public static void Activity(string text)
         {
@@ -155,11 +165,7 @@ namespace Server
                 {
                     int page = Math.Max(0, r.ReadInt32());
                     List<Connection> players = Connections.Where(x => x.InGame && x.Character != null).OrderBy(x => x.Character.Info.Name, StringComparer.OrdinalIgnoreCase).ToList();
-                    List<Connection> shown = players.Skip(page * PageSize).Take(PageSize).ToList();
-                    w.Write(players.Count);
-                    w.Write(page);
-                    w.Write(shown.Count);
-                    foreach (Connection x in shown)
+                    WritePage(w, players, page, x =>
                     {
                         w.Write(x.Character.Info.Index);
                         ServerAdminBinary.WriteString(w, x.Character.Info.Name);
@@ -172,7 +178,7 @@ namespace Server
                         w.Write(false); // show
                         w.Write(false); // god
                         w.Write((byte)0); // friendFrom
-                    }
+                    });
                     return null;
                 }
                 case ServerAdminOp.GetPlayerDetails:
@@ -205,17 +211,13 @@ namespace Server
                     string filter = ServerAdminBinary.ReadString(r);
                     int page = Math.Max(0, r.ReadInt32());
                     List<Account> found = Accounts.Values.Where(x => x.Name.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0).OrderBy(x => x.Index).ToList();
-                    List<Account> shown = found.Skip(page * PageSize).Take(PageSize).ToList();
-                    w.Write(found.Count);
-                    w.Write(page);
-                    w.Write(shown.Count);
-                    foreach (Account a in shown)
+                    WritePage(w, found, page, a =>
                     {
                         w.Write(a.Index);
                         ServerAdminBinary.WriteString(w, a.Name);
                         w.Write(a.Banned);
                         w.Write(a.Gold);
-                    }
+                    });
                     return null;
                 }
                 case ServerAdminOp.GetAccountDetails:

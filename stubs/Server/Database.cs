@@ -53,15 +53,11 @@ namespace Server
                     int page = Math.Max(0, r.ReadInt32());
                     string filter = ServerAdminBinary.ReadString(r);
                     List<DbRecord> found = Catalog(catalog).Values.Where(x => RecordName(x).IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
-                    List<DbRecord> shown = found.Skip(page * PageSize).Take(PageSize).ToList();
-                    w.Write(found.Count);
-                    w.Write(page);
-                    w.Write(shown.Count);
-                    foreach (DbRecord x in shown)
+                    WritePage(w, found, page, x =>
                     {
                         w.Write(x.Index);
                         ServerAdminBinary.WriteString(w, RecordName(x));
-                    }
+                    });
                     return null;
                 }
                 case ServerAdminOp.DbGetRecord:

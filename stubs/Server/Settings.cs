@@ -100,16 +100,12 @@ namespace Server
                 case ServerAdminOp.GetMonsterList:
                 {
                     int page = Math.Max(0, r.ReadInt32());
-                    w.Write(Monsters.Count);
-                    w.Write(page);
-                    List<Monster> shown = Monsters.Skip(page * PageSize).Take(PageSize).ToList();
-                    w.Write(shown.Count);
-                    foreach (Monster m in shown)
+                    WritePage(w, Monsters, page, m =>
                     {
                         w.Write(m.Index);
                         ServerAdminBinary.WriteString(w, m.Name);
                         for (int i = 0; i < MonsterWidths.Length; i++) WriteNumber(w, MonsterWidths[i], m.Stats[i]);
-                    }
+                    });
                     return null;
                 }
                 case ServerAdminOp.SaveMonsterList:
