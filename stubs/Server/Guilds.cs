@@ -3,7 +3,6 @@
 // page pushed by the console ("territories") and bought with ClientPackets.PurchaseGuildTerritory.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 
 namespace Server
@@ -18,12 +17,8 @@ namespace Server
         /// <summary>Each character's guild, by character name.</summary>
         static readonly Dictionary<string, string> Guilds = new(StringComparer.OrdinalIgnoreCase);
 
-        /// <summary>The fields of each line of a data file beside the server, split at '|'; '#' lines are comments.</summary>
-        static List<T> ReadData<T>(string file, Func<string[], T> make)
-        {
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", file);
-            return File.ReadAllLines(path).Where(l => l.Trim().Length > 0 && !l.StartsWith("#")).Select(l => make(l.Split('|'))).ToList();
-        }
+        /// <summary>The fields of each line of a data file beside the server, split at '|'.</summary>
+        static List<T> ReadData<T>(string file, Func<string[], T> make) => Lines(file).Select(l => make(l.Split('|'))).ToList();
 
         static ServerPackets.GuildTerritoryPage TerritoryPage()
         {

@@ -19,7 +19,8 @@ namespace Server
             public long[] Stats;
         }
 
-        static readonly string DataFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
+        // A property, so that data read by the static fields of any file finds it set.
+        static string DataFolder => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
         // settings.txt: "[Config]" and "[Page N]" sections of Name|Type|Value lines.
         static readonly Dictionary<string, List<(string Name, string Type, string Value)>> Pages = ReadPages();
         static List<(string Name, string Type, string Value)> Config => Pages["Config"];

@@ -71,7 +71,7 @@ namespace Client.Tests
 
             Ui.Click(scene, board.Rows[0]);
             Loop.Until(() => scene.InspectDialog.Visible);
-            Assert.Equal("Ardent\r\nWarrior  Lv 44\r\n\r\nDragon Sword\r\nDragon Armour\r\nBright Helmet", scene.InspectDialog.Controls.OfType<MirLabel>().First().Text);
+            Assert.Equal("Ardent\r\nWarrior  Lv 44\r\n\r\nDragon Sword\r\nDragon Armour\r\nBright Helmet", scene.InspectDialog.Controls.OfType<MirLabel>().Last().Text);
             scene.OnKeyDown(new KeyEventArgs(Keys.L));
             Assert.False(board.Visible);
         }
