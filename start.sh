@@ -11,5 +11,6 @@ export MONO_IOMAP=all
 client=(mono Client/bin/Debug/net48/Client.exe "$@")
 [ -n "$DISPLAY" ] || client=(xvfb-run -a "${client[@]}")
 (sleep 1; exec "${client[@]}") &
-trap 'kill %1 2>/dev/null; pkill -f Client/bin/Debug/net48/Client.exe 2>/dev/null; pkill -f PlayerAgents.exe 2>/dev/null || true' EXIT
+launched=$!
+trap 'pkill -P $launched 2>/dev/null; kill $launched 2>/dev/null || true' EXIT
 mono stubs/Server/bin/Debug/net48/Server.exe

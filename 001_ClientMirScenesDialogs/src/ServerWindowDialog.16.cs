@@ -598,8 +598,11 @@ namespace Client.MirScenes.Dialogs
         private struct PlayerRow
         {
             public int Index;
-            public string Name, Account, Ip, Map;
+            public string Name;
             public int Level;
+            public byte Class;
+            public byte Gender;
+            public string Account, Ip, Map;
             public bool Fly, Pk, Show, God;
             public byte FriendFrom;
 

@@ -1,3 +1,4 @@
+// Stand-in for the sound device: SoundManager keeps the volumes and plays nothing.
 using System;
 
 namespace Client.MirSounds
@@ -8,7 +9,6 @@ namespace Client.MirSounds
         ButtonA,
     }
 
-    /// <summary>The sound device's stand-in: it keeps the volumes and plays nothing.</summary>
     public static class SoundManager
     {
         /// <summary>The playing music, or null.</summary>

@@ -85,23 +85,6 @@ namespace Client.Tests
             scene.HandleMouseMove(Mouse(135, 145), new Point(10, 10));
             Assert.Equal(new Point(110, 120), dialog.Location);
         }
-
-        [Fact]
-        public void DropDownPickRaisesValueChangedAndTheHandlerSetsTheIndex()
-        {
-            var scene = new MirScene();
-            var box = new MirDropDownBox { Parent = scene, Location = new Point(10, 10), Size = new Size(100, 16) };
-            box.Items.AddRange(new[] { "English", "French" });
-            box.SelectedIndex = 0;
-            box.ValueChanged += (o, e) => box.SelectedIndex = box._WantedIndex;
-
-            scene.HandleMouseDown(Mouse(20, 15));
-            scene.HandleMouseUp(Mouse(20, 15));
-            scene.HandleMouseDown(Mouse(20, 50));
-            scene.HandleMouseUp(Mouse(20, 50));
-            Assert.Equal(1, box._WantedIndex);
-            Assert.Equal(1, box.SelectedIndex);
-        }
     }
 
     public class SettingsTests

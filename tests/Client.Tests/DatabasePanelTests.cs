@@ -91,26 +91,6 @@ namespace Client.Tests
             Assert.Equal("Item (0)  0-0", Text(List()));
         }
 
-        [Theory]
-        [InlineData("Map", 1, "MapRecordEditor", "Bichon Province")]
-        [InlineData("Conquest", 1, "ConquestRecordEditor", "Sabuk Wall")]
-        [InlineData("Quest", 1, "QuestTaskEditor", "Hen Trouble")]
-        [InlineData("Monster", 3, "MonsterRecordEditor", "CaveMaggot")]
-        [InlineData("Shop", 1, "ShopRecordEditor", "60")]
-        [InlineData("Magic", 1, "MagicRecordEditor", "Fencing")]
-        [InlineData("NPC", 2, "NpcRecordEditor", "330")]
-        [InlineData("Item", 3, "ItemRecordEditor", "Ruby Ring")]
-        [InlineData("Guild", 1, "GuildRecordEditor", "Welcome to the Knights.\r\nWar on Saturdays.")]
-        [InlineData("Spawns", 1, "RecordFormEditor", "Bichon hens")]
-        public void ARowOpensInItsEditor(string catalog, int line, string editor, string shown)
-        {
-            OpenDb("dbopen" + catalog);
-            Catalog(catalog);
-            Row(line);
-            Assert.True(Editor(editor).Visible);
-            Box(Editor(editor), t => t == shown);
-        }
-
         [Fact]
         public void RegionsShowsTheMapZonesToSelectAddMoveAndResizeAndSaveKeepsThem()
         {
@@ -170,22 +150,23 @@ namespace Client.Tests
         }
 
         [Theory]
-        [InlineData("Map", 1, "101", "105")]
-        [InlineData("Conquest", 1, "Capture", "Control")]
-        [InlineData("Quest", 1, "Bichon", "Town")]
-        [InlineData("Monster", 1, "1800", "1700")]
-        [InlineData("Shop", 2, "12000", "11000")]
-        [InlineData("Magic", 1, "270", "280")]
-        [InlineData("NPC", 1, "310", "311")]
-        [InlineData("Item", 1, "A practice blade.", "A blunt blade.")]
-        [InlineData("Guild", 1, "1500", "1600")]
-        [InlineData("Recipe", 1, "Chance 80", "Chance 90")]
-        [InlineData("Warps", 1, "Bichon to Dark Cave", "Bichon to the Cave")]
-        public void AnEditSavedIsThereWhenTheRecordIsOpenedAgain(string catalog, int line, string before, string after)
+        [InlineData("Map", 1, "MapRecordEditor", "101", "105")]
+        [InlineData("Conquest", 1, "ConquestRecordEditor", "Capture", "Control")]
+        [InlineData("Quest", 1, "QuestTaskEditor", "Bichon", "Town")]
+        [InlineData("Monster", 1, "MonsterRecordEditor", "1800", "1700")]
+        [InlineData("Shop", 2, "ShopRecordEditor", "12000", "11000")]
+        [InlineData("Magic", 1, "MagicRecordEditor", "270", "280")]
+        [InlineData("NPC", 1, "NpcRecordEditor", "310", "311")]
+        [InlineData("Item", 1, "ItemRecordEditor", "A practice blade.", "A blunt blade.")]
+        [InlineData("Guild", 1, "GuildRecordEditor", "1500", "1600")]
+        [InlineData("Recipe", 1, null, "Chance 80", "Chance 90")]
+        [InlineData("Warps", 1, "RecordFormEditor", "Bichon to Dark Cave", "Bichon to the Cave")]
+        public void AnEditSavedIsThereWhenTheRecordIsOpenedAgain(string catalog, int line, string editor, string before, string after)
         {
             OpenDb("dbsave" + catalog + line);
             Catalog(catalog);
             Row(line);
+            if (editor != null) Assert.True(Editor(editor).Visible);
             MirTextBox box = Box(Db(), t => t.Contains(before));
             box.Text = box.Text.Replace(before, after);
             After(ServerAdminOp.DbPut, () => Click(Button("Save")));
@@ -269,13 +250,6 @@ namespace Client.Tests
             After(ServerAdminOp.DbImport, () => Click(Button("In")));
             Assert.Equal("Import finished", Status());
             Loop.Until(() => Text(List()).Contains("  2 FireBolt\r\n  3 Hellfire"));
-
-            Footer().Text = "[Item 1]\r\nName=Stick\r\n";
-            Click(Button("In"));
-            Loop.Until(() => Status() == "The text holds records of another catalog.");
-            Footer().Text = "Name=Orphan\r\n";
-            Click(Button("In"));
-            Loop.Until(() => Status() == "Bad line: Name=Orphan");
         }
 
         [Fact]

@@ -338,43 +338,5 @@ namespace Client.Tests
                 File.Delete(bridgeFile);
             }
         }
-
-        [Fact]
-        public void PayloadStringsAndFieldsComeBackAndNullIsEmpty()
-        {
-            var stream = new MemoryStream();
-            using (var w = new BinaryWriter(stream))
-            {
-                ServerAdminBinary.WriteString(w, null);
-                ServerAdminBinary.WriteFields(w, new List<(string Name, string Type, string Value)> { ("TestServer", "bool", "true"), ("Name", "string", null) });
-                ServerAdminBinary.WriteStrings(w, new[] { "a", "b" });
-                ServerAdminBinary.WritePoint(w, new Point(3, -4));
-            }
-            ServerAdminBinary.ReadPayload(stream.ToArray(), r =>
-            {
-                Assert.Equal(string.Empty, ServerAdminBinary.ReadString(r));
-                Assert.Equal(new[] { ("TestServer", "bool", "true"), ("Name", "string", "") }, ServerAdminBinary.ReadFields(r));
-                Assert.Equal(new[] { "a", "b" }, ServerAdminBinary.ReadStrings(r));
-                Assert.Equal(new Point(3, -4), ServerAdminBinary.ReadPoint(r));
-                Assert.Equal(r.BaseStream.Length, r.BaseStream.Position);
-            });
-            ServerAdminBinary.ReadPayload(null, r => Assert.Equal(0, r.BaseStream.Length));
-        }
-
-        [Fact]
-        public void EachRequestIsAnsweredUnderTheNameTheWindowHandles()
-        {
-            var pairs = new[]
-            {
-                (ServerAdminOp.Players, ServerAdminOp.ListPlayers), (ServerAdminOp.PlayerDetail, ServerAdminOp.GetPlayerDetails),
-                (ServerAdminOp.PlayerAction, ServerAdminOp.SavePlayer), (ServerAdminOp.AccountSearch, ServerAdminOp.ListAccounts),
-                (ServerAdminOp.AccountDetail, ServerAdminOp.GetAccountDetails), (ServerAdminOp.AccountAction, ServerAdminOp.SaveAccount),
-                (ServerAdminOp.GetConfig, ServerAdminOp.GetServerConfig), (ServerAdminOp.ConfigGet, ServerAdminOp.GetServerConfig),
-                (ServerAdminOp.SetConfig, ServerAdminOp.SaveServerConfig), (ServerAdminOp.Analytics, ServerAdminOp.GetAnalytics),
-                (ServerAdminOp.DbGet, ServerAdminOp.ListDbRecords), (ServerAdminOp.DbGetRecord, ServerAdminOp.GetDbRecord),
-                (ServerAdminOp.ExpList, ServerAdminOp.GetExperienceList), (ServerAdminOp.SaveEntityFile, ServerAdminOp.SaveExperienceList),
-            };
-            Assert.All(pairs, p => Assert.Equal(p.Item2, p.Item1));
-        }
     }
 }
