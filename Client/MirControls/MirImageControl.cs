@@ -24,6 +24,7 @@ namespace Client.MirControls
         {
             base.DrawControl();
             Library?.Draw(DrawIndex, DisplayRectangle, Opacity);
+            DrawBorder();
         }
     }
 }
