@@ -140,6 +140,7 @@ namespace Client.MirScenes
                     Credit = transmogify.Credit;
                     KnownTransmogifyItem = transmogify.Items.ToArray();
                     KnownTransmogifyArmour = transmogify.Armours.ToArray();
+                    TransmogifyItemDialog.CreditInfoLabel.Text = TransmogifyArmourDialog.CreditInfoLabel.Text = string.Format("Current Credits: {0}  - Cost to Transmogify : -", Credit);
                     break;
                 case S.OpenTransmogify open when open.Armour:
                     TransmogifyArmourDialog.Show();

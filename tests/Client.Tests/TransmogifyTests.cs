@@ -1,5 +1,7 @@
+using System.Drawing;
 using System.Linq;
 using Client.MirControls;
+using Client.MirGraphics;
 using Client.MirScenes;
 using Client.MirScenes.Dialogs;
 using Xunit;
@@ -19,16 +21,32 @@ namespace Client.Tests
 
         private MirItemCell Bag(string name) => _scene.InventoryDialog.Grid.First(c => c.Item?.FriendlyName == name);
 
+        /// <summary>The colour the cell draws at its top left corner.</summary>
+        private static Color Corner(MirItemCell cell)
+        {
+            using Bitmap frame = new Bitmap(1, 1);
+            using (Graphics g = Graphics.FromImage(frame))
+            {
+                DXManager.Graphics = g;
+                g.TranslateTransform(-cell.DisplayLocation.X, -cell.DisplayLocation.Y);
+                cell.Draw();
+                DXManager.Graphics = null;
+            }
+            return frame.GetPixel(0, 0);
+        }
+
         /// <summary>Picks the bag's item up, drops it on the window's cell, picks a look and confirms.</summary>
         private void Transmogify(string item, MirItemCell window, MirItemCell look, MirButton confirm)
         {
             MirItemCell cell = Bag(item);
             Ui.Click(_scene, cell);
             Assert.Same(cell, GameScene.SelectedCell);
+            Assert.Equal(Color.Lime.ToArgb(), Corner(cell).ToArgb());
             Ui.Click(_scene, window);
             Assert.Null(GameScene.SelectedCell);
             Assert.Equal(item, window.Item.FriendlyName);
             Ui.Click(_scene, look);
+            Assert.Equal(Color.Lime.ToArgb(), Corner(look).ToArgb());
             Ui.Click(_scene, confirm);
         }
 
@@ -42,6 +60,7 @@ namespace Client.Tests
             TransmogifyItemDialog dialog = _scene.TransmogifyItemDialog;
             Loop.Until(() => dialog.Visible && _scene.InventoryDialog.Visible && dialog.itemGrid[0].Item != null);
             Assert.Equal("Bone_Sword", dialog.itemGrid[0].Item.FriendlyName);
+            Assert.Equal("Current Credits: 1000  - Cost to Transmogify : -", dialog.CreditInfoLabel.Text);
 
             // Every page forward and back: 110 looks make two pages, and a third stays empty.
             Ui.Click(_scene, dialog.NextButton);
@@ -76,6 +95,7 @@ namespace Client.Tests
             Assert.Equal("Only Wearable Armour can be transmogified here.", LastChat());
             Transmogify("Cloth_Armour", dialog.ItemCell, dialog.itemGrid[0], dialog.ConfirmButton);
             Loop.Until(() => Bag("Cloth_Armour").Item.Look == "Bone_Armour" && GameScene.Credit == 900);
+            Assert.Equal("Current Credits: 900  - Cost to Transmogify : -", dialog.CreditInfoLabel.Text);
         }
     }
 }
