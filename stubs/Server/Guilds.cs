@@ -71,6 +71,7 @@ namespace Server
                 ServerPackets.GuildTerritoryPage.Entry territory = Territories.FirstOrDefault(t => t.Price > 0 && string.Equals(t.Owner, p.Owner, StringComparison.OrdinalIgnoreCase));
                 if (buyer == null) error = "You need a guild to buy a territory.";
                 else if (territory == null) error = "That territory is not for sale.";
+                else if (string.Equals(territory.Owner, buyer, StringComparison.OrdinalIgnoreCase)) error = "Your guild already holds that territory.";
                 else
                 {
                     Activity(buyer + " bought " + territory.MapTitle + " from " + territory.Owner + " for " + territory.Price);
