@@ -87,7 +87,7 @@ namespace Server
                 if (ch != null)
                 {
                     Standing standing = StandingOf(ch.Info.Name);
-                    reply = new ServerPackets.PlayerInspect { ObjectID = p.ObjectID, Name = ch.Info.Name, Class = standing.Class, Level = (ushort)ch.Level, Equipment = standing.Equipment.ToList() };
+                    reply = new ServerPackets.PlayerInspect { ObjectID = p.ObjectID, Name = ch.Info.Name, Class = standing.Class, Level = (ushort)ch.Level, Equipment = Games.TryGetValue(ch, out GameState g) ? g.User.Worn.Select(i => i.FriendlyName).ToList() : standing.Equipment.ToList() };
                 }
             }
             Send(c, (Packet)reply ?? new ServerPackets.Chat { Message = "That player cannot be found." });

@@ -33,12 +33,15 @@ namespace Client.Tests
             Assert.Equal("Old Mine    Open    none        ", Rows(dialog)[4]);
 
             Ui.Click(scene, dialog.Controls.OfType<MirLabel>().Single(l => l.Text == "Next"));
-            Assert.Equal(new[] { "Prairie Island    Contested    Crimson    Ardent    90000", "Mongchon Province    Open    none        " }.Select(r => r.Replace("Prairie", "Prajna")), Rows(dialog));
+            Assert.Equal(new[] { "Prairie Island    Contested    Ravens    Oren    90000", "Mongchon Province    Open    none        " }.Select(r => r.Replace("Prairie", "Prajna")), Rows(dialog));
             Ui.Click(scene, dialog.Controls.OfType<MirLabel>().Single(l => l.Text == "Prev"));
 
             // An unpriced row asks nothing; a priced one asks, and Yes buys it.
             Ui.Click(scene, dialog.Controls.OfType<MirLabel>().Single(l => l.Text.StartsWith("Dark Cave 3")));
             Assert.Empty(scene.Controls.OfType<MirMessageBox>());
+            Ui.Click(scene, dialog.Controls.OfType<MirLabel>().Single(l => l.Text.StartsWith("Bichon Province")));
+            Ui.Click(scene, scene.Controls.OfType<MirMessageBox>().Single().YesButton);
+            Loop.Until(() => scene.ChatDialog.History.Any(h => h.Text == "Your guild already holds that territory."));
             Ui.Click(scene, dialog.Controls.OfType<MirLabel>().Single(l => l.Text.StartsWith("Serpent Valley")));
             MirMessageBox ask = scene.Controls.OfType<MirMessageBox>().Single();
             Assert.Contains("Buy this territory from Wolves for 180000 guild gold?", ask.Controls.OfType<MirLabel>().First().Text);
@@ -72,6 +75,12 @@ namespace Client.Tests
             Ui.Click(scene, board.Rows[0]);
             Loop.Until(() => scene.InspectDialog.Visible);
             Assert.Equal("Ardent\r\nWarrior  Lv 44\r\n\r\nDragon Sword\r\nDragon Armour\r\nBright Helmet", scene.InspectDialog.Controls.OfType<MirLabel>().Last().Text);
+            // A character in game is inspected with what it wears.
+            Ui.Click(scene, board.ExpButton);
+            Loop.Until(() => CMain.Time > GameScene.InspectTime);
+            Ui.Click(scene, board.Rows.First(r => r.NameLabel.Text == "Climber"));
+            Loop.Until(() => scene.InspectDialog.Controls.OfType<MirLabel>().Last().Text.StartsWith("Climber"));
+            Assert.EndsWith("\r\n\r\nSword\r\nLeather_Armour", scene.InspectDialog.Controls.OfType<MirLabel>().Last().Text);
             scene.OnKeyDown(new KeyEventArgs(Keys.L));
             Assert.False(board.Visible);
         }
