@@ -79,6 +79,12 @@ namespace Server
             ["tally"] = Tally,
             // transmog NAME [armour] opens a transmogify window, as an NPC would.
             ["transmog"] = OpenTransmogify,
+            // log CHANNEL TEXT adds a line to a log channel (Activity, Debug, Chat, Idle, McpChat, Agent).
+            ["log"] = args =>
+            {
+                if (args.Length < 2 || !Enum.TryParse(args[0], true, out ServerAdminLogChannel channel) || !Logs.ContainsKey(channel)) Log("Usage: log CHANNEL TEXT");
+                else AddLog(channel, string.Join(" ", args.Skip(1)));
+            },
         };
 
         static ServerPackets.GroupStatus.Member ParseMember(string text)

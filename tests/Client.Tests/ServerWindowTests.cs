@@ -117,6 +117,9 @@ namespace Client.Tests
             Click(Label(_window, "Logs"));
             Loop.Until(() => Text(Pane()).Contains("herald entered the game"));
             Assert.DoesNotContain("Hear ye", Text(Pane()));
+            _server.Command("log Idle herald idle for 300 s");
+            Click(Label(_window, "Idle"));
+            Loop.Until(() => Text(Pane()).Contains("herald idle for 300 s"));
         }
 
         [Fact]
