@@ -390,7 +390,8 @@ namespace Server
                     break;
                 case ServerAdminAccountAction.SetAdmin:
                     if (string.IsNullOrWhiteSpace(arg)) account.Admin = !account.Admin;
-                    else if (!TryParseBool(arg, out account.Admin)) return "Bad value: " + arg;
+                    else if (!TryParseBool(arg, out bool admin)) return "Bad value: " + arg;
+                    else account.Admin = admin;
                     break;
                 case ServerAdminAccountAction.Profile:
                 {

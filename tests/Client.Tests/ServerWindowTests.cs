@@ -186,8 +186,14 @@ namespace Client.Tests
             boxes[1].Text = "250";
             Click(Label(panel, "Set gold"));
             Loop.Until(() => Text(list).Contains(" newbie gold:250"));
+            // A refused admin value leaves the flag as it was.
+            boxes[1].Text = "true";
+            Click(Label(panel, "Admin"));
+            boxes[1].Text = "yes";
+            Click(Label(panel, "Admin"));
             ClickLine(list, 1);
             Loop.Until(() => boxes.Last().Text.Contains("Gold 250") && boxes.Last().Text.Contains("1 character(s)"));
+            Assert.NotNull(Label(panel, "[x] Admin"));
         }
 
         [Fact]
