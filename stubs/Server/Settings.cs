@@ -28,6 +28,8 @@ namespace Server
         // ViewRange, CoolEye, MinAC, MaxAC, MinMAC, MaxMAC, MinMC, MaxMC, MinSC, MaxSC, Accuracy, Agility, AttackSpeed,
         // MoveSpeed; each written in this many bytes.
         static readonly int[] MonsterWidths = { 4, 2, 2, 4, 1, 2, 1, 1, 2, 2, 2, 2, 2, 2, 2, 2, 1, 1, 2, 2 };
+        // The Monster record's field of each column.
+        static readonly string[] MonsterFields = "HP MinDC MaxDC Experience Effect Level ViewRange CoolEye MinAC MaxAC MinMAC MaxMAC MinMC MaxMC MinSC MaxSC Accuracy Agility AttackSpeed MoveSpeed".Split(' ');
         // The columns a TuneMonster record carries, in its order (Exp is not tuned).
         static readonly int[] TunedColumns = { 0, 4, 5, 6, 7, 8, 9, 10, 11, 1, 2, 12, 13, 14, 15, 16, 17, 18, 19 };
         static readonly List<Monster> Monsters = Lines("monsters.txt").Select(l => l.Split('|'))
@@ -114,13 +116,17 @@ namespace Server
                     int index = r.ReadInt32();
                     long[] tuned = TunedColumns.Select(i => ReadNumber(r, MonsterWidths[i])).ToArray();
                     bool saveDb = r.ReadBoolean();
-                    Monster m = Monsters.FirstOrDefault(x => x.Index == index);
-                    if (m == null) return "No such monster: " + index;
                     if (saveDb)
                     {
+                        // Each live monster's tuned stats go into the Monster record of its name.
+                        foreach (Monster x in Monsters)
+                            foreach (DbRecord record in Catalog(ServerAdminDbCatalog.Monster).Values.Where(y => Value(y, "Name") == x.Name))
+                                foreach (int i in TunedColumns) Set(record, MonsterFields[i], x.Stats[i].ToString());
                         Activity("Monsters saved to the database by " + by);
                         return null;
                     }
+                    Monster m = Monsters.FirstOrDefault(x => x.Index == index);
+                    if (m == null) return "No such monster: " + index;
                     for (int i = 0; i < TunedColumns.Length; i++) m.Stats[TunedColumns[i]] = tuned[i];
                     Activity("Monster " + m.Name + " tuned by " + by);
                     return null;

@@ -151,19 +151,27 @@ namespace Client.Tests
             Click(Label(panel, "Prev"));
             Loop.Until(() => Text(list).Contains(" page 1."));
 
-            ClickLine(list, 3);
+            ClickLine(list, 1);
             MirControl tuner = Panel<MirControl>(panel, "MonsterTunerEditor");
             Assert.True(tuner.Visible);
-            Assert.NotNull(Label(tuner, "3  Scarecrow"));
+            Assert.NotNull(Label(tuner, "1  Hen"));
             Beside(tuner, "HP").Text = "99";
             Beside(tuner, "Max DC").Text = "9";
             Click(Label(tuner, "Update"));
             Loop.Until(() => Status() == "Saved");
             Click(Label(panel, "Monsters"));
-            Loop.Until(() => Text(list).Contains("\r\n3 Scarecrow HP:99 DC:1-9 EXP:36\r\n"));
+            Loop.Until(() => Text(list).Contains("\r\n1 Hen HP:99 DC:0-9 EXP:12\r\n"));
 
+            // Save To DB puts the tuned stats into the Database panel's Hen record.
             Click(Label(tuner, "Save To DB"));
-            Assert.NotNull(_server.ReadLineContaining("Monsters saved to the database by tamer"));
+            Click(Label(_window, "Database"));
+            MirControl db = Panel<MirControl>(_window, "ServerWindowDbPanel");
+            MirControl rows = Panel<MirControl>(db, "ScrollText");
+            Click(All(db).OfType<MirLabel>().Last(l => l.Text == "Monster" && l.Visible));
+            Loop.Until(() => Text(rows).Contains("  1 Hen"));
+            ClickLine(rows, 1);
+            MirControl record = Panel<MirControl>(db, "MonsterRecordEditor");
+            Loop.Until(() => record.Visible && Beside(record, "HP")?.Text == "99");
         }
 
         [Fact]
