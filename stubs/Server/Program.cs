@@ -82,8 +82,9 @@ namespace Server
             // log CHANNEL TEXT adds a line to a log channel (Activity, Debug, Chat, Idle, McpChat, Agent).
             ["log"] = args =>
             {
+                string text = string.Join(" ", args.Skip(1));
                 if (args.Length < 2 || !Enum.TryParse(args[0], true, out ServerAdminLogChannel channel) || !Logs.ContainsKey(channel)) Log("Usage: log CHANNEL TEXT");
-                else AddLog(channel, string.Join(" ", args.Skip(1)));
+                else { AddLog(channel, text); Log("Added to " + channel + ": " + text); }
             },
         };
 

@@ -118,6 +118,7 @@ namespace Client.Tests
             Loop.Until(() => Text(Pane()).Contains("herald entered the game"));
             Assert.DoesNotContain("Hear ye", Text(Pane()));
             _server.Command("log Idle herald idle for 300 s");
+            Assert.NotNull(_server.ReadLineContaining("Added to Idle: herald idle for 300 s"));
             Click(Label(_window, "Idle"));
             Loop.Until(() => Text(Pane()).Contains("herald idle for 300 s"));
         }
