@@ -117,6 +117,10 @@ namespace Client.Tests
             Click(Label(_window, "Logs"));
             Loop.Until(() => Text(Pane()).Contains("herald entered the game"));
             Assert.DoesNotContain("Hear ye", Text(Pane()));
+            _server.Command("log Idle herald idle for 300 s");
+            Assert.NotNull(_server.ReadLineContaining("Added to Idle: herald idle for 300 s"));
+            Click(Label(_window, "Idle"));
+            Loop.Until(() => Text(Pane()).Contains("herald idle for 300 s"));
         }
 
         [Fact]
@@ -183,8 +187,14 @@ namespace Client.Tests
             boxes[1].Text = "250";
             Click(Label(panel, "Set gold"));
             Loop.Until(() => Text(list).Contains(" newbie gold:250"));
+            // A refused admin value leaves the flag as it was.
+            boxes[1].Text = "true";
+            Click(Label(panel, "Admin"));
+            boxes[1].Text = "yes";
+            Click(Label(panel, "Admin"));
             ClickLine(list, 1);
             Loop.Until(() => boxes.Last().Text.Contains("Gold 250") && boxes.Last().Text.Contains("1 character(s)"));
+            Assert.NotNull(Label(panel, "[x] Admin"));
         }
 
         [Fact]
