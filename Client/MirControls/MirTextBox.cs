@@ -32,7 +32,7 @@ namespace Client.MirControls
             TextBox.AcceptsReturn = true;
         }
 
-        /// <summary>Follows the control's place, colours and visibility; called once a frame.</summary>
+        /// <summary>Follows the control's place, colours, Enabled and visibility; called once a frame.</summary>
         public static void SyncAll()
         {
             foreach (MirTextBox box in All)
@@ -45,6 +45,7 @@ namespace Client.MirControls
                     box.TextBox.Bounds = box.DisplayRectangle;
                     if (box.BackColour.A > 0) box.TextBox.BackColor = box.BackColour;
                     box.TextBox.ForeColor = box.ForeColour;
+                    box.TextBox.Enabled = box.Enabled;
                 }
                 if (box.TextBox.Visible != shown) box.TextBox.Visible = shown;
             }

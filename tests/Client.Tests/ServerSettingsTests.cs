@@ -52,6 +52,8 @@ namespace Client.Tests
         {
             MirControl panel = OpenConfig("steward");
             MirTextBox delay = Beside(panel, "Relog Delay");
+            MirTextBox.SyncAll();
+            Assert.False(Beside(panel, "Version Path").TextBox.Enabled);
             delay.Text = "75";
             Click(Label(panel, "[ ] Check for client version"));
             Click(Label(panel, "Save config"));
