@@ -204,7 +204,7 @@ namespace Client.MirScenes.Dialogs
                 FollowTail = true,
                 Visible = false
             };
-            _mcpTranscript.ShowText("GM chat with MCPBridge. The bridge must be online.", false);
+            _mcpTranscript.ShowText("GM chat with MCPBridge. The bridge must be online.", true);
 
             _mcpChatBox = new MirTextBox
             {
@@ -291,6 +291,7 @@ namespace Client.MirScenes.Dialogs
             if (!packet.Ok)
             {
                 _statusLabel.Text = packet.Error;
+                _pending.Remove(packet.RequestId);
                 return;
             }
 

@@ -101,6 +101,8 @@ namespace Client.Tests
         {
             Open("guest", "window");
             Assert.Equal("Not an admin account.", Status());
+            var pending = (System.Collections.IDictionary)typeof(ServerWindowDialog).GetField("_pending", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_window);
+            Loop.Until(() => pending.Count == 0);
         }
 
         [Fact]
@@ -312,9 +314,13 @@ namespace Client.Tests
                 MirTextBox box = _window.Controls.OfType<MirTextBox>().Single(b => b.Visible);
                 MirControl transcript = _window.Controls.Where(c => c.GetType().Name == "ScrollText").ElementAt(1);
 
-                box.Text = "how goes";
-                Click(Label(_window, "MCP Send"));
+                foreach (string text in new[] { "a", "b", "c", "d", "how goes" })
+                {
+                    box.Text = text;
+                    Click(Label(_window, "MCP Send"));
+                }
                 Assert.EndsWith("You: how goes\r\nMCPBridge: I read \"how goes\" (2 words).", Text(transcript));
+                Assert.EndsWith("MCPBridge: I read \"how goes\" (2 words).", transcript.Controls.OfType<MirLabel>().Single().Text);
                 Assert.Equal(string.Empty, box.Text);
 
                 File.WriteAllText(file, "{ \"BridgeHttpPort\": " + port + ", \"BridgeHttpSecret\": \"wrong\" }");
