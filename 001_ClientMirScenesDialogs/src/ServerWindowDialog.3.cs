@@ -292,6 +292,7 @@ namespace Client.MirScenes.Dialogs
             readonly List<string> _rowText = new List<string>();
             string _header = "Accounts";
             int _selectedLine = -1;
+            bool _keepSelection;
 
             public ServerWindowAccountPanel(ServerWindowDialog owner) : base(owner, "Accounts")
             {
@@ -359,11 +360,12 @@ namespace Client.MirScenes.Dialogs
                 if (!Visible)
                     return;
 
-                Search(_page);
+                Search(_page, true);
             }
 
-            void Search(int page)
+            void Search(int page, bool keepSelection = false)
             {
+                _keepSelection = keepSelection;
                 // A negative page is treated as page 0.
                 if (page < 0)
                     page = 0;
@@ -398,12 +400,12 @@ namespace Client.MirScenes.Dialogs
                     }
 
                     _header = string.Format("Accounts ({0})  page {1}", _total, _page + 1);
-                    // The first row is selected automatically, so the action buttons act on it
-                    // straight away.
+                    // A new search selects the first row, so the action buttons act on it
+                    // straight away; a refresh keeps the selected account while it is listed.
                     if (_indexes.Count > 0)
                     {
-                        _selectedLine = 0;
-                        _selectedIndex = _indexes[0];
+                        _selectedLine = _keepSelection ? Math.Max(0, _indexes.IndexOf(_selectedIndex)) : 0;
+                        _selectedIndex = _indexes[_selectedLine];
                     }
                 });
 

@@ -74,6 +74,9 @@ namespace Client.MirScenes
                 case S.Login login:
                     _status.Text = login.Result == 1 ? "Login failed: wrong password for " + Settings.AccountID + "." : "Login failed (result " + login.Result + ").";
                     break;
+                case S.LoginBanned banned:
+                    _status.Text = string.Format("Login failed: {0} is banned until {1:yyyy-MM-dd HH:mm}. Reason: {2}", Settings.AccountID, banned.ExpiryDate, banned.Reason);
+                    break;
                 case S.LoginSuccess success when success.Characters.Count == 0:
                     _status.Text = "Login failed: the account has no character.";
                     break;

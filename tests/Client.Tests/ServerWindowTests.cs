@@ -187,6 +187,31 @@ namespace Client.Tests
             Loop.Until(() => Text(list).Contains(" newbie gold:250"));
             ClickLine(list, 1);
             Loop.Until(() => boxes.Last().Text.Contains("Gold 250") && boxes.Last().Text.Contains("1 character(s)"));
+
+            // A row below the first stays selected through the refresh after each action.
+            boxes[0].Text = "newbie2";
+            Click(Label(panel, "Create"));
+            boxes[0].Text = "newbie";
+            Click(Label(panel, "Search"));
+            Loop.Until(() => Text(list).Contains(" newbie2 "));
+            ClickLine(list, 2);
+            foreach (string gold in new[] { "300", "400" })
+            {
+                boxes[1].Text = gold;
+                Click(Label(panel, "Set gold"));
+                Loop.Until(() => Text(list).Contains(" newbie2 gold:" + gold));
+            }
+
+            // A banned account's login shows the ban and its end.
+            boxes[0].Text = "cheating";
+            Click(Label(panel, "Day ban"));
+            Assert.NotNull(_server.ReadLineContaining("Account newbie2: BanDay cheating"));
+            Settings.AccountID = "newbie2";
+            var login = new LoginScene();
+            MirScene.ActiveScene = login;
+            Loop.Until(() => Loop.Status(login).StartsWith("Login failed: newbie2 is banned until " + DateTime.Now.AddDays(1).ToString("yyyy-MM-dd ")));
+            Assert.EndsWith(". Reason: cheating", Loop.Status(login));
+            Network.Disconnect();
         }
 
         [Fact]
