@@ -101,6 +101,8 @@ namespace Client.Tests
         {
             Open("guest", "window");
             Assert.Equal("Not an admin account.", Status());
+            var pending = (System.Collections.IDictionary)typeof(ServerWindowDialog).GetField("_pending", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_window);
+            Loop.Until(() => pending.Count == 0);
         }
 
         [Fact]
@@ -195,6 +197,31 @@ namespace Client.Tests
             ClickLine(list, 1);
             Loop.Until(() => boxes.Last().Text.Contains("Gold 250") && boxes.Last().Text.Contains("1 character(s)"));
             Assert.NotNull(Label(panel, "[x] Admin"));
+
+            // A row below the first stays selected through the refresh after each action.
+            boxes[0].Text = "newbie2";
+            Click(Label(panel, "Create"));
+            boxes[0].Text = "newbie";
+            Click(Label(panel, "Search"));
+            Loop.Until(() => Text(list).Contains(" newbie2 "));
+            ClickLine(list, 2);
+            foreach (string gold in new[] { "300", "400" })
+            {
+                boxes[1].Text = gold;
+                Click(Label(panel, "Set gold"));
+                Loop.Until(() => Text(list).Contains(" newbie2 gold:" + gold));
+            }
+
+            // A banned account's login shows the ban and its end.
+            boxes[0].Text = "cheating";
+            Click(Label(panel, "Day ban"));
+            Assert.NotNull(_server.ReadLineContaining("Account newbie2: BanDay cheating"));
+            Settings.AccountID = "newbie2";
+            var login = new LoginScene();
+            MirScene.ActiveScene = login;
+            Loop.Until(() => Loop.Status(login).StartsWith("Login failed: newbie2 is banned until " + DateTime.Now.AddDays(1).ToString("yyyy-MM-dd ")));
+            Assert.EndsWith(". Reason: cheating", Loop.Status(login));
+            Network.Disconnect();
         }
 
         [Fact]
@@ -322,9 +349,13 @@ namespace Client.Tests
                 MirTextBox box = _window.Controls.OfType<MirTextBox>().Single(b => b.Visible);
                 MirControl transcript = _window.Controls.Where(c => c.GetType().Name == "ScrollText").ElementAt(1);
 
-                box.Text = "how goes";
-                Click(Label(_window, "MCP Send"));
+                foreach (string text in new[] { "a", "b", "c", "d", "how goes" })
+                {
+                    box.Text = text;
+                    Click(Label(_window, "MCP Send"));
+                }
                 Assert.EndsWith("You: how goes\r\nMCPBridge: I read \"how goes\" (2 words).", Text(transcript));
+                Assert.EndsWith("MCPBridge: I read \"how goes\" (2 words).", transcript.Controls.OfType<MirLabel>().Single().Text);
                 Assert.Equal(string.Empty, box.Text);
 
                 File.WriteAllText(file, "{ \"BridgeHttpPort\": " + port + ", \"BridgeHttpSecret\": \"wrong\" }");
