@@ -26,6 +26,8 @@ namespace Client
         public static bool Tilde;
 
         private readonly Bitmap _buffer;
+        /// <summary>Holds the keyboard while no text box does: a text box keeps the keys until it loses the focus.</summary>
+        private readonly Button _keys = new Button { Location = new Point(-10, -10), Size = new Size(1, 1), TabStop = false };
         private readonly System.Windows.Forms.Timer _loop = new System.Windows.Forms.Timer { Interval = 16 };
 
         public CMain()
@@ -37,6 +39,7 @@ namespace Client
             KeyPreview = true;
             SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint | ControlStyles.Opaque, true);
             _buffer = new Bitmap(Settings.ScreenWidth, Settings.ScreenHeight);
+            Controls.Add(_keys);
 
             MirScene.ActiveScene = new LoginScene();
             _loop.Tick += (o, e) => Loop();
@@ -67,7 +70,7 @@ namespace Client
         protected override void OnMouseDown(MouseEventArgs e)
         {
             // A click outside the text boxes takes the keys back from them.
-            ActiveControl = null;
+            ActiveControl = _keys;
             MPoint = e.Location;
             MirScene.ActiveScene?.HandleMouseDown(e);
         }
