@@ -12,5 +12,5 @@ client=(mono Client/bin/Debug/net48/Client.exe "$@")
 [ -n "$DISPLAY" ] || client=(xvfb-run -a "${client[@]}")
 (sleep 1; exec "${client[@]}") &
 launched=$!
-trap 'pkill -P $launched 2>/dev/null; kill $launched 2>/dev/null || true' EXIT
+trap 'pkill -P $launched 2>/dev/null || true; kill $launched 2>/dev/null || true' EXIT
 mono stubs/Server/bin/Debug/net48/Server.exe
