@@ -53,8 +53,18 @@ namespace Client.MirScenes.Dialogs
 
                 StringBuilder builder = new StringBuilder();
 
-                // The ;Gold header is always written first, even with no gold line under it. Every
-                // category header follows in Headers order, whether the category is empty or not.
+                // Lines kept from parsing are written ahead of every known section, in their
+                // original relative order, where a reload keeps them again rather than reading them
+                // into the last category. An unknown section keeps its header ahead of its own
+                // lines but moves to the top of the file.
+                for (int i = 0; i < _raw.Count; i++)
+                {
+                    builder.Append(_raw[i]).Append(Environment.NewLine);
+                }
+
+                // The ;Gold header always follows the kept lines, even with no gold line under it.
+                // Every category header follows in Headers order, whether the category is empty or
+                // not.
                 builder.Append(";Gold").Append(Environment.NewLine);
                 // A gold line is written only when the amount is not zero. A non-numeric amount
                 // such as "abc" or "-5" does not parse as uint and is written as typed.
@@ -85,14 +95,6 @@ namespace Client.MirScenes.Dialogs
                         builder.Append(NormalizeOdds(row.Odds)).Append(' ')
                                .Append(name).Append(' ').Append(quest).Append(Environment.NewLine);
                     }
-                }
-
-                // Lines kept from parsing are written after every known section, in their original
-                // relative order. An unknown section keeps its header ahead of its own lines but
-                // moves to the end of the file.
-                for (int i = 0; i < _raw.Count; i++)
-                {
-                    builder.Append(_raw[i]).Append(Environment.NewLine);
                 }
 
                 return builder.ToString();
@@ -383,7 +385,7 @@ namespace Client.MirScenes.Dialogs
                     else
                     {
                         // Blank lines and lines with fewer than two words also land here, so they
-                        // survive a save but move to the end of the file.
+                        // survive a save but move to the top of the file.
                         _raw.Add(line);
                     }
                 }

@@ -541,8 +541,11 @@ namespace Client.MirScenes.Dialogs
             {
                 if (string.IsNullOrEmpty(line)) return string.Empty;
                 // Newlines become spaces first, so "a\n^ b" turns into "a ^ b" and then into "a
-                // b".
-                return line.Replace("|", string.Empty).Replace(";", string.Empty).Replace("\r", " ").Replace("\n", " ").Replace(" ^ ", " ");
+                // b". Replacing runs until none is left ("a ^ ^ b"), and a trailing " ^" goes too,
+                // since the joining separator would complete it.
+                string text = line.Replace("|", string.Empty).Replace(";", string.Empty).Replace("\r", " ").Replace("\n", " ") + " ";
+                while (text.Contains(" ^ ")) text = text.Replace(" ^ ", " ");
+                return text.Substring(0, text.Length - 1);
             }
 
             // Kept as typed apart from what would corrupt the file.

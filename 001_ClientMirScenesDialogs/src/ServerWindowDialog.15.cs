@@ -52,10 +52,10 @@ namespace Client.MirScenes.Dialogs
                 var result = new List<ValueTuple<string, string, string>>();
                 foreach (string key in _loaded)
                 {
-                    // Every field goes back typed "string", whatever type Store recorded. Only
-                    // loaded keys are returned, so a checkbox toggled for a key absent from the
-                    // record is never submitted.
-                    result.Add(ValueTuple.Create(key, "string", Get(key)));
+                    // Every field goes back with the type Store recorded. Only loaded keys are
+                    // returned, so a checkbox toggled for a key absent from the record is never
+                    // submitted.
+                    result.Add(ValueTuple.Create(key, _types[key], Get(key)));
                 }
                 return result;
             }
@@ -191,7 +191,7 @@ namespace Client.MirScenes.Dialogs
                     // Flags, as for the Subclass list.
                     string caption = field.FlagLabels != null && i < field.FlagLabels.Length ? field.FlagLabels[i] : flag;
                     int x = 4 + (column % 3) * 200;
-                    int y = 24 + row * 20;
+                    int y = 24 + row * 22;
                     bool value = set.Contains(flag);
                     MirLabel label = new MirLabel
                     {

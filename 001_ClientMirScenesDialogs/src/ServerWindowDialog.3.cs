@@ -401,12 +401,15 @@ namespace Client.MirScenes.Dialogs
 
                     _header = string.Format("Accounts ({0})  page {1}", _total, _page + 1);
                     // A new search selects the first row, so the action buttons act on it
-                    // straight away; a refresh keeps the selected account while it is listed.
+                    // straight away; a refresh keeps the selected account while it is listed. With
+                    // no rows no account is selected, so the buttons reach none.
                     if (_indexes.Count > 0)
                     {
                         _selectedLine = _keepSelection ? Math.Max(0, _indexes.IndexOf(_selectedIndex)) : 0;
                         _selectedIndex = _indexes[_selectedLine];
                     }
+                    else
+                        _selectedIndex = 0;
                 });
 
                 PaintAccounts(keepScroll: false);

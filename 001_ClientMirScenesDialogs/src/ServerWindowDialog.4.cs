@@ -731,8 +731,14 @@ namespace Client.MirScenes.Dialogs
                     // A recipe is sent back as the single Body field it arrived as.
                     _fields.Add(("Body", "string", _fieldEditor.Text ?? string.Empty));
                 }
-                else
+                else if (_fieldEditor.Visible)
                     ParseFieldsFromEditor();
+                else
+                {
+                    // No record editor is shown (a drop file covers them), so nothing is sent.
+                    _hint.Text = "Open the record again to save it.";
+                    return;
+                }
 
                 ServerAdminClient.Send(ServerAdminOp.DbPut, w =>
                 {
@@ -853,6 +859,9 @@ namespace Client.MirScenes.Dialogs
                         lines.Add(string.Format("M{0} {1},{2} size:{3} mine:{4}", mine, p.X, p.Y, size, stock));
                     }
                 });
+                // The footer shows the markers, even where a drop file covered it.
+                _dropEditor.Visible = false;
+                _textEditor.Visible = true;
                 _textEditor.Text = string.Join("\r\n", lines);
                 _textFile = string.Empty;
                 // Markers are only shown in the footer, and SaveRecord never reads the footer.
@@ -872,6 +881,8 @@ namespace Client.MirScenes.Dialogs
                 {
                     string path = ServerAdminBinary.ReadString(r);
                     string body = ServerAdminBinary.ReadString(r);
+                    _dropEditor.Visible = false;
+                    _textEditor.Visible = true;
                     _textEditor.Text = body ?? string.Empty;
                     // The footer now holds export text, so the file name of any script or drop
                     // file shown earlier is dropped.
@@ -941,15 +952,16 @@ namespace Client.MirScenes.Dialogs
                     _hint.Text = "Click a row first.";
                     return;
                 }
-                // The index is copied now, so clicking another row before answering Yes does not
-                // change which record is removed.
+                // The catalog and index are copied now, so choosing another row or catalog before
+                // answering Yes does not change which record is removed.
+                ServerAdminDbCatalog catalog = _catalog;
                 int index = _recordIndex;
                 var ask = new MirMessageBox(
                     "Remove this " + CatalogLabel(_catalog) + " record?",
                     MirMessageBoxButtons.YesNo, true);
                 ask.YesButton.Click += (o, e) => ServerAdminClient.Send(ServerAdminOp.DbDelete, w =>
                 {
-                    w.Write((byte)_catalog);
+                    w.Write((byte)catalog);
                     w.Write(index);
                 });
                 ask.Show();

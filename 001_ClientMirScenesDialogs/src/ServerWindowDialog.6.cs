@@ -108,6 +108,8 @@ namespace Client.MirScenes.Dialogs
 
             private readonly Dictionary<string, string> _values =
                 new Dictionary<string, string>(StringComparer.Ordinal);
+            private readonly Dictionary<string, string> _types =
+                new Dictionary<string, string>(StringComparer.Ordinal);
             private readonly List<string[]> _safe = new List<string[]>();
             private readonly List<string[]> _respawn = new List<string[]>();
             private readonly List<string[]> _move = new List<string[]>();
@@ -152,13 +154,14 @@ namespace Client.MirScenes.Dialogs
             }
 
             /// <summary>
-            /// Item1 is the key and Item3 the value. Item2 is not read.
+            /// Item1 is the key, Item2 the type and Item3 the value.
             /// </summary>
             public void Load(IEnumerable<ValueTuple<string, string, string>> fields)
             {
                 // Everything is cleared first, so a key missing from fields is also absent from
                 // the next Collect.
                 _values.Clear();
+                _types.Clear();
                 _safe.Clear();
                 _respawn.Clear();
                 _move.Clear();
@@ -175,7 +178,11 @@ namespace Client.MirScenes.Dialogs
                     else if (field.Item1 == "Movements") Fill(_move, field.Item3, 10);
                     else if (field.Item1 == "MineZones") Fill(_mine, field.Item3, 4);
                     else if (field.Item1 == "WeatherSchedule") FillWeather(field.Item3);
-                    else _values[field.Item1] = field.Item3 ?? string.Empty;
+                    else
+                    {
+                        _values[field.Item1] = field.Item3 ?? string.Empty;
+                        _types[field.Item1] = field.Item2 ?? string.Empty;
+                    }
                 }
                 _selected = -1;
                 Show(Page.Info);
@@ -185,10 +192,10 @@ namespace Client.MirScenes.Dialogs
             {
                 PullOpenPage();
                 var fields = new List<ValueTuple<string, string, string>>();
-                // Every plain key goes out typed "string". The lists and the schedule always go
-                // out, as "" when empty.
-                foreach (var pair in _values) fields.Add(ValueTuple.Create(pair.Key, "string",
-                    pair.Value ?? string.Empty));
+                // Every plain key goes out with its loaded type ("string" for one the record did
+                // not have). The lists and the schedule always go out, as "" when empty.
+                foreach (var pair in _values) fields.Add(ValueTuple.Create(pair.Key,
+                    _types.TryGetValue(pair.Key, out string type) ? type : "string", pair.Value ?? string.Empty));
                 fields.Add(ValueTuple.Create("WeatherSchedule", "string", FormatWeather()));
                 fields.Add(ValueTuple.Create("SafeZones", "string", Join(_safe)));
                 fields.Add(ValueTuple.Create("Respawns", "string", Join(_respawn)));

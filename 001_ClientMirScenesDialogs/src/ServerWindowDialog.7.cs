@@ -960,6 +960,7 @@ namespace Client.MirScenes.Dialogs
         {
             private Page _page;
             private readonly Dictionary<string, string> _values = new Dictionary<string, string>(StringComparer.Ordinal);
+            private readonly Dictionary<string, string> _types = new Dictionary<string, string>(StringComparer.Ordinal);
             private readonly List<string[]> _control = new List<string[]>();
             private readonly List<string[]> _archers = new List<string[]>();
             private readonly List<string[]> _gates = new List<string[]>();
@@ -1008,6 +1009,7 @@ namespace Client.MirScenes.Dialogs
             public void Load(IEnumerable<(string Name, string Type, string Value)> fields)
             {
                 _values.Clear();
+                _types.Clear();
                 _control.Clear();
                 _archers.Clear();
                 _gates.Clear();
@@ -1041,9 +1043,10 @@ namespace Client.MirScenes.Dialogs
                             FillPipe(_control, f.Value, 5);
                             break;
                         default:
-                            // Every other field is kept by name, and a later duplicate overwrites
-                            // an earlier one.
+                            // Every other field is kept by name with its type, and a later
+                            // duplicate overwrites an earlier one.
                             _values[f.Name] = f.Value ?? string.Empty;
+                            _types[f.Name] = f.Type ?? string.Empty;
                             break;
                     }
                 }
@@ -1060,10 +1063,10 @@ namespace Client.MirScenes.Dialogs
             {
                 var fields = new List<(string Name, string Type, string Value)>();
 
-                // Plain values are written in dictionary order, each typed "string", followed by
-                // the six lists.
+                // Plain values are written in dictionary order, each with its loaded type ("string"
+                // for one the record did not have), followed by the six lists.
                 foreach (var pair in _values)
-                    fields.Add((pair.Key, "string", pair.Value ?? string.Empty));
+                    fields.Add((pair.Key, _types.TryGetValue(pair.Key, out string type) ? type : "string", pair.Value ?? string.Empty));
 
                 fields.Add(("ConquestGuards", "string", JoinPipe(_archers)));
                 fields.Add(("ConquestGates", "string", JoinPipe(_gates)));

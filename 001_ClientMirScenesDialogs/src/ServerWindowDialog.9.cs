@@ -165,10 +165,10 @@ namespace Client.MirScenes.Dialogs
                         if (!string.IsNullOrWhiteSpace(Value))
                             foreach (string entry in Value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                             {
-                                // The last colon splits item from amount. Entries with no colon,
-                                // or with nothing before it, are skipped.
+                                // The last colon splits item from amount. Entries with no colon are
+                                // skipped; one with nothing before it is a gold cost.
                                 int colon = entry.LastIndexOf(':');
-                                if (colon > 0) _costs.Add(new Cost { Item = entry.Substring(0, colon), Amount = entry.Substring(colon + 1) });
+                                if (colon >= 0) _costs.Add(new Cost { Item = entry.Substring(0, colon), Amount = entry.Substring(colon + 1) });
                             }
                         continue;
                     }

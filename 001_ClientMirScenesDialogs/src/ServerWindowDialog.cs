@@ -478,9 +478,10 @@ namespace Client.MirScenes.Dialogs
                 _tabButtons[i].BackColour = i == (int)tab ? SelectedColour : ButtonColour;
 
             // Clearing the buffer and this tab's sequence makes the next poll fetch the new tab's
-            // log from the start.
+            // log from the start; the replies of polls still out are dropped.
             _logBuffer = string.Empty;
             _logSequence.Remove(tab);
+            _pending.Clear();
             _contentLabel.ShowText(string.Empty, tab != Tab.Players);
             _broadcastBox.Visible = tab == Tab.Chat;
             bool page = tab == Tab.Players;
@@ -545,14 +546,13 @@ namespace Client.MirScenes.Dialogs
             if (_tab == Tab.Players || _tab == Tab.Analytics || _tab == Tab.Agents)
                 return;
             long since = _logSequence.TryGetValue(_tab, out long s) ? s : 0L;
-            Tab tab = _tab;
             uint request = ServerAdminClient.Send(ServerAdminOp.GetLogs, w =>
             {
                 w.Write((byte)channel);
                 w.Write(since);
             });
-            // A reply is taken only while its tab is still shown, so a late one never mixes channels.
-            _pending[request] = reply => { if (tab == _tab) AppendLogLines(reply.Payload); };
+            // A reply is taken only until the tab is selected again, so a late one never mixes channels.
+            _pending[request] = reply => AppendLogLines(reply.Payload);
         }
 
         private void AppendLogLines(byte[] payload)

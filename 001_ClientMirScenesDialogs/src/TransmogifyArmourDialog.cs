@@ -30,6 +30,8 @@ namespace Client.MirScenes.Dialogs
         public static UserItem TargetTransmogify;
 
         public MirItemCell OldCell;
+        /// <summary>The grid cell clicked last, the one that shows the highlight.</summary>
+        public MirItemCell LookCell;
 
         public readonly MirLabel InfoLabel, SelectionInfoLabel,CreditInfoLabel;
         public PanelType PType;
@@ -206,11 +208,14 @@ namespace Client.MirScenes.Dialogs
 
                 if (SelectIndex + i <= TransmogArray.Length - 1)
                 {
-                    // A null entry keeps the cell's earlier item. Only positions past the end of
-                    // the array are cleared.
+                    // A null entry empties the cell, as positions past the end of the array do.
                     if (TransmogArray[SelectIndex + i] != null)
                     {
                         itemGrid[i].Item = TransmogArray[SelectIndex + i];
+                    }
+                    else
+                    {
+                        itemGrid[i].Item = null;
                     }
                 }
                 else
@@ -276,6 +281,13 @@ namespace Client.MirScenes.Dialogs
             MirItemCell cell = (MirItemCell)sender;
 
 
+            // The cell clicked before gives its highlight back, so only this one shows it.
+            if (LookCell != null && LookCell != cell)
+            {
+                LookCell.BorderColour = cell.BorderColour;
+                LookCell.BackColour = cell.BackColour;
+            }
+            LookCell = cell;
             // An empty cell is highlighted as well, but returns before changing the chosen look.
             cell.BorderColour = Color.Lime;
             cell.BackColour = Color.FromArgb(255, 255, 125, 125);

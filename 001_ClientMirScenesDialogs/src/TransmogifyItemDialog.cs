@@ -31,6 +31,8 @@ namespace Client.MirScenes.Dialogs
         public static UserItem TargetTransmogify;
 
         public MirItemCell OldCell;
+        /// <summary>The grid cell clicked last, the one that shows the highlight.</summary>
+        public MirItemCell LookCell;
 
         public readonly MirLabel InfoLabel, SelectionInfoLabel, CreditInfoLabel;
         public PanelType PType;
@@ -209,11 +211,14 @@ namespace Client.MirScenes.Dialogs
 
                 if (SelectIndex + i <= TransmogArray.Length - 1)
                 {
-                    // A null entry leaves the cell's earlier item in place. Only positions past
-                    // the end of the array are cleared.
+                    // A null entry empties the cell, as positions past the end of the array do.
                     if (TransmogArray[SelectIndex + i] != null)
                     {
                         itemGrid[i].Item = TransmogArray[SelectIndex + i];
+                    }
+                    else
+                    {
+                        itemGrid[i].Item = null;
                     }
                 }
                 else
@@ -281,6 +286,13 @@ namespace Client.MirScenes.Dialogs
             MirItemCell cell = (MirItemCell)sender;
 
 
+            // The cell clicked before gives its highlight back, so only this one shows it.
+            if (LookCell != null && LookCell != cell)
+            {
+                LookCell.BorderColour = cell.BorderColour;
+                LookCell.BackColour = cell.BackColour;
+            }
+            LookCell = cell;
             // The highlight is applied before the empty check, so an empty cell is highlighted
             // too, but only a filled cell changes the chosen look.
             cell.BorderColour = Color.Lime;

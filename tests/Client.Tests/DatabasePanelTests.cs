@@ -63,6 +63,10 @@ namespace Client.Tests
             Ui.Press(_scene, p, p);
         }
 
+        /// <summary>The open record's fields as the panel holds them: as loaded, or as its last Save sent them.</summary>
+        private System.Collections.Generic.List<(string Name, string Type, string Value)> Fields() =>
+            (System.Collections.Generic.List<(string, string, string)>)Db().GetType().GetField("_fields", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Db());
+
         private void Yes() => Click(All(_scene).OfType<MirMessageBox>().Last().YesButton);
 
         [Fact]
@@ -184,8 +188,14 @@ namespace Client.Tests
             Assert.True(Editor("GuildRecordEditor").Visible);
             Assert.Contains("> 2 New Guild 2", Text(List()));
 
+            // Another catalog chosen before Yes: the guild asked about is the one removed.
             Click(Button("Del"));
+            Catalog("Monster");
+            string monsters = Text(List());
+            All(_scene).OfType<MirMessageBox>().Last().BringToFront();
             After(ServerAdminOp.DbGet, Yes);
+            Assert.Equal(monsters, Text(List()));
+            Catalog("Guild");
             Assert.DoesNotContain("New Guild", Text(List()));
 
             Catalog("Shop");
@@ -220,6 +230,14 @@ namespace Client.Tests
             After(ServerAdminOp.DbSaveDrop, () => Click(Button("Save text")));
             After(ServerAdminOp.DbGetDrops, () => Click(Button("Drops")));
             Assert.Contains("Antler", Text(Panel<MirControl>(drops, "ScrollText")));
+
+            // Save with the drop editor over the record's editor sends nothing; Marks shows in the footer.
+            Click(Button("Save"));
+            Assert.NotNull(Label(Db(), "Open the record again to save it."));
+            After(ServerAdminOp.DbGetMapMarkers, () => Click(Button("Marks")));
+            Assert.False(drops.Visible);
+            Assert.StartsWith("Map 2 ", Footer().Text);
+            After(ServerAdminOp.DbGetDrops, () => Click(Button("Drops")));
 
             // Script next takes the footer back from the drop editor, so Save text sends the script.
             After(ServerAdminOp.DbGetScript, () => Click(Button("Script")));
@@ -262,7 +280,10 @@ namespace Client.Tests
                 After(ServerAdminOp.DbExport, () => Click(Button("Out")));
                 string before = Footer().Text;
                 Row(line);
+                var loaded = Fields().ToList();
                 After(ServerAdminOp.DbPut, () => Click(Button("Save")));
+                // Each field goes back with the type it was loaded with.
+                Assert.DoesNotContain(Fields(), f => loaded.Any(l => l.Name == f.Name && l.Type != f.Type));
                 After(ServerAdminOp.DbExport, () => Click(Button("Out")));
                 Assert.Equal(before, Footer().Text);
             }

@@ -67,6 +67,11 @@ namespace Client.Tests
             _server.Command("unbuff buffer " + last.Buff.Type);
             Loop.Until(() => !_scene.BuffsDialog3.Visible);
             Assert.Equal(40, _scene.Buffs.Count);
+
+            // Each buff type has its own value: the horned archer's buff does not replace poison shot.
+            _server.Command("buff buffer PoisonShot 60");
+            _server.Command("buff buffer HornedArcherBuff 60");
+            Loop.Until(() => _scene.Buffs.Count == 42);
         }
 
         [Fact]

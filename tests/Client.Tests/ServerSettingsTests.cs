@@ -116,6 +116,13 @@ namespace Client.Tests
             Assert.NotNull(Label(guild, "Creation amount has to be a whole number."));
             Page(panel, "Guild", "GuildSettingsEditor");
             Assert.StartsWith("  Gold  1000000", Text(Panel<MirControl>(guild, "ScrollText")));
+
+            // A cost with no item name is gold, and a save keeps it.
+            Click(Label(guild, "Add"));
+            Beside(guild, "Amount").Text = "500";
+            Click(Label(panel, "Save config"));
+            Page(panel, "Guild", "GuildSettingsEditor");
+            Assert.Contains("Gold  500", Text(Panel<MirControl>(guild, "ScrollText")));
         }
 
         [Fact]

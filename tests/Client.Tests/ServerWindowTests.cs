@@ -119,6 +119,14 @@ namespace Client.Tests
             Click(Label(_window, "Logs"));
             Loop.Until(() => Text(Pane()).Contains("herald entered the game"));
             Assert.DoesNotContain("Hear ye", Text(Pane()));
+            // A poll still out when the tab is left and shown again is dropped: the tab shows its whole log.
+            _server.Command("log Activity herald waves");
+            Assert.NotNull(_server.ReadLineContaining("Added to Activity: herald waves"));
+            _window.ShowWindow();
+            Click(Label(_window, "Chat"));
+            Click(Label(_window, "Logs"));
+            Loop.Until(() => Text(Pane()).Contains("herald waves"));
+            Assert.Contains("herald entered the game", Text(Pane()));
             _server.Command("log Idle herald idle for 300 s");
             Assert.NotNull(_server.ReadLineContaining("Added to Idle: herald idle for 300 s"));
             Click(Label(_window, "Idle"));
@@ -211,6 +219,16 @@ namespace Client.Tests
                 Click(Label(panel, "Set gold"));
                 Loop.Until(() => Text(list).Contains(" newbie2 gold:" + gold));
             }
+
+            // A search that lists nobody leaves no account selected, so an action reaches none.
+            boxes[0].Text = "nobody";
+            Click(Label(panel, "Search"));
+            Loop.Until(() => Text(list).StartsWith("Accounts (0)"));
+            Click(Label(panel, "Set gold"));
+            Loop.Until(() => Status() == "No such account.");
+            boxes[0].Text = "newbie2";
+            Click(Label(panel, "Search"));
+            Loop.Until(() => Text(list).Contains(" newbie2 gold:400"));
 
             // A banned account's login shows the ban and its end.
             boxes[0].Text = "cheating";

@@ -90,6 +90,12 @@ namespace Client.Tests
             _server.Command("transmog Armourer armour");
             TransmogifyArmourDialog dialog = _scene.TransmogifyArmourDialog;
             Loop.Until(() => dialog.Visible && dialog.itemGrid[0].Item != null);
+            // Pages past the known looks stay empty.
+            Ui.Click(_scene, dialog.NextButton);
+            Ui.Click(_scene, dialog.NextButton);
+            Assert.Null(dialog.itemGrid[0].Item);
+            Ui.Click(_scene, dialog.BackButton);
+            Ui.Click(_scene, dialog.BackButton);
 
             Transmogify("Wooden_Sword", dialog.ItemCell, dialog.itemGrid[0], dialog.ConfirmButton);
             Assert.Equal("Only Wearable Armour can be transmogified here.", LastChat());

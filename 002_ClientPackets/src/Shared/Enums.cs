@@ -4,7 +4,7 @@ namespace Shared;
 
 /// <summary>
 /// Most members take implicit values, so inserting, removing or reordering a member renumbers every
-/// later member up to the next explicit value. Only the members at 50 and 100 have fixed numbers.
+/// later member up to the next explicit value. Only the members at 400 and 100 have fixed numbers.
 /// </summary>
 public enum BuffType
 {
@@ -110,10 +110,11 @@ public enum BuffType
     SoulStone,
     InstantPotTimer,
     /// <summary>
-    /// The explicit value restarts the count here. The next six members are 51 to 56, however many
-    /// members come before this one.
+    /// The explicit value restarts the count here, past the last member, so that no value is
+    /// shared: 0 to 99 are the members above and 100 on the members from GameMaster. The next six
+    /// members are 401 to 406.
     /// </summary>
-    HornedArcherBuff = 50,
+    HornedArcherBuff = 400,
     ColdArcherBuff,
     GeneralMeowMeowShield,
     RhinoPriestDebuff,
