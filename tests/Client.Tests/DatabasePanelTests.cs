@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -64,8 +65,8 @@ namespace Client.Tests
         }
 
         /// <summary>The open record's fields as the panel holds them: as loaded, or as its last Save sent them.</summary>
-        private System.Collections.Generic.List<(string Name, string Type, string Value)> Fields() =>
-            (System.Collections.Generic.List<(string, string, string)>)Db().GetType().GetField("_fields", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Db());
+        private List<(string Name, string Type, string Value)> Fields() =>
+            (List<(string, string, string)>)Db().GetType().GetField("_fields", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Db());
 
         private void Yes() => Click(All(_scene).OfType<MirMessageBox>().Last().YesButton);
 

@@ -4,7 +4,7 @@ namespace Shared;
 
 /// <summary>
 /// Most members take implicit values, so inserting, removing or reordering a member renumbers every
-/// later member up to the next explicit value. Only the members at 400 and 100 have fixed numbers.
+/// later member up to the next explicit value. Only the members at 100 and 400 have fixed numbers.
 /// </summary>
 public enum BuffType
 {
